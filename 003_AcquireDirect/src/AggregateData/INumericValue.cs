@@ -1,0 +1,13 @@
+namespace Acquire.Direct.AggregateData
+{
+    /// <summary>
+    /// Null when no value exists.
+    /// </summary>
+    public interface INumericValue : IValueBase
+    {
+        double? Value
+        {
+            get;
+        }
+    }
+}

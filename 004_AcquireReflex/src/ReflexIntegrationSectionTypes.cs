@@ -1,0 +1,30 @@
+namespace Acquire.Reflex
+{
+    /// <summary>
+    /// These members have no explicit values, so each one's number is its position in the list.
+    /// Inserting or reordering members shifts every later number.
+    /// </summary>
+    public enum ReflexIntegrationSectionTypes
+    {
+        EzGammaHeader,
+        EzGammaDetails,
+        Tn14Reading,
+        EzGyroSurvey,
+        XrfSurvey,
+        XrfQaqcSurvey,
+        XrfCorrectedSurvey,
+        /// <summary>
+        /// XrfQaqcCorrectedSurvey is a section type that no class in this file maps to.
+        /// </summary>
+        XrfQaqcCorrectedSurvey,
+        SurfaceSample,
+        QASample,
+        IqLoggerReading,
+        EzTracSurvey,
+        SprintIqSurvey,
+        OmniSurveys,
+        Omnix42Surveys,
+        DeviGyroSurveys,
+        DeviAlignerSurveys
+    }
+}
