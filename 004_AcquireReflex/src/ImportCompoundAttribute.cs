@@ -24,7 +24,8 @@ namespace Acquire.Reflex
         public enum ParentField
         {
             ProjectName = 1,
-            DrillholeName = 2
+            DrillholeName = 2,
+            Id = 4
         }
     }
 }

@@ -14,13 +14,15 @@ namespace Acquire.Reflex
         /// Sequence defaults to 0 and fieldName to null; every optional argument can be left out
         /// when only the element type matters.
         /// </summary>
-        public ImportFieldAttribute(ElementType elementType, int sequence = 0, string fieldName = null, Type castToEnum = null, bool parentField = false)
+        public ImportFieldAttribute(ElementType elementType, int sequence = 0, string fieldName = null, Type castToEnum = null, bool parentField = false, bool identity = false, bool isKeyField = false)
         {
             FieldName = fieldName;
             ElementType = elementType;
             CastToEnum = castToEnum;
             ParentField = parentField;
             Sequence = sequence;
+            Identity = identity;
+            IsKeyField = isKeyField;
         }
 
         public string FieldName { get; set; }
@@ -33,5 +35,7 @@ namespace Acquire.Reflex
         public Type CastToEnum { get; set; }
         public bool ParentField { get; set; }
         public int Sequence { get; set; }
+        public bool Identity { get; set; }
+        public bool IsKeyField { get; set; }
     }
 }

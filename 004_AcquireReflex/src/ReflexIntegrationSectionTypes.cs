@@ -13,9 +13,6 @@ namespace Acquire.Reflex
         XrfSurvey,
         XrfQaqcSurvey,
         XrfCorrectedSurvey,
-        /// <summary>
-        /// XrfQaqcCorrectedSurvey is a section type that no class in this file maps to.
-        /// </summary>
         XrfQaqcCorrectedSurvey,
         SurfaceSample,
         QASample,

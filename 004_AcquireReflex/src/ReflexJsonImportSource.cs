@@ -75,6 +75,7 @@ namespace Acquire.Reflex
             // attributes, each of which adds its own definition.
             AddImportDefinitions(typeof(XrfCorrectedSurvey));
             AddImportDefinitions(typeof(XrfQaqcSurvey));
+            AddImportDefinitions(typeof(XrfQaqcCorrectedSurvey));
 
             AddImportDefinitions(typeof(SurfaceSample));
             AddImportDefinitions(typeof(QaSample));

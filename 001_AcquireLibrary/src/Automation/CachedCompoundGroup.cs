@@ -355,18 +355,17 @@ namespace Acquire.Library.Automation
                 logType,
                 message,
                 exceptions,
-                cachedCompoundGroupId: this.cachedCompoundGroupId);
+                cacheGroupId: this.cachedCompoundGroupId);
         }
 
         private void InsertLog(int logType, string message, string details) =>
             DataAccessProvider.AddLog(
-                logTypeName: LogTypeName,
+                context: LogTypeName,
                 logType: logType,
                 message: message,
-                data: string.Empty,
+                description: string.Empty,
                 details: details,
-                dateTime: null,
-                userId: null,
-                cachedCompoundGroupId: this.cachedCompoundGroupId);
+                logTime: null,
+                cacheGroupId: this.cachedCompoundGroupId);
     }
 }

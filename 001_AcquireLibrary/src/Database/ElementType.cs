@@ -59,5 +59,14 @@ namespace Acquire.Library.Database
         /// </summary>
         Numeric = Integer | Double | Long,
 
+        /// <summary>
+        /// Other spellings of the members above, as the import models write them.
+        /// </summary>
+        String = Text, STRING = Text, _char = Text,
+        DateTime = Date, Datetime = Date, DATETIME = Date, _date = Date,
+        Int = Integer, INT = Integer, _integer = Integer,
+        Decimal = Double, DOUBLE = Double, _double = Double,
+        BOOLEAN = Boolean,
+
     }
 }

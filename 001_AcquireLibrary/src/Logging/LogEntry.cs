@@ -8,7 +8,7 @@ namespace Acquire.Library.Logging
     /// </summary>
     public class LogEntry
     {
-        public LogEntry(string message, string description, params object[] messageArgs)
+        public LogEntry(string message, string description = null, params object[] messageArgs)
             : this(message, description, messageArgs, null)
         {
         }

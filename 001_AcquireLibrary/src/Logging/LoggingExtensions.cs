@@ -15,11 +15,11 @@ namespace Acquire.Library.Logging
         /// <param name="developerId">The developer id for the owning class.</param>
         /// <param name="message">The message with string formatting placeholders, eg {0}, {1}, etc.</param>
         /// <param name="description">The description with string formatting placeholders, eg {0}, {1}, etc.</param>
-        /// <param name="messageArgs">An collection containing the parameters sent to the message.</param>
+        /// <param name="arguments">An collection containing the parameters sent to the message.</param>
         /// <returns></returns>
-        public static LogEntry CreateLogEntry(this object owner, string developerId, string message, string description, params object[] messageArgs)
+        public static LogEntry CreateLogEntry(this object owner, string developerId, string message, string description = null, params object[] arguments)
         {
-            return new LogEntry(message, description, messageArgs);
+            return new LogEntry(message, description, arguments);
         }
 
         /// <summary>

@@ -187,8 +187,9 @@ namespace Acquire.Library.Settings
 				return true;
 			}
 
-			var result = false;
-			value = default(T);
+			// A value saved to System.config by SetSetting is read back before the application's
+			// own appSettings.
+			var result = base.TryGetSetting(setting, out value);
 
 			foreach (var tuple in new[] { setting.Name }.Concat(
 				setting.Fallbacks.Select(x => x.Item2)))

@@ -165,12 +165,10 @@ namespace Acquire.Library.Tracking
                                     int jsonStartPosition = previousLogLine.LastIndexOf("\"Hash\":\"");
                                     if (jsonStartPosition > 0)
                                     {
-                                        // The offset 11 skips past the eight-character "Hash":"
-                                        // marker plus three further characters, so the extracted
-                                        // value depends on the exact spacing and quoting Serilog
-                                        // writes around the property.
-                                        int jsonEndPosition = previousLogLine.IndexOf('"', jsonStartPosition + 11);
-                                        this.PreviousLogCheck = previousLogLine.Substring(jsonStartPosition + 11, jsonEndPosition - jsonStartPosition - 11);
+                                        // The offset 8 skips past the eight-character "Hash":"
+                                        // marker, which Serilog writes with no spaces.
+                                        int jsonEndPosition = previousLogLine.IndexOf('"', jsonStartPosition + 8);
+                                        this.PreviousLogCheck = previousLogLine.Substring(jsonStartPosition + 8, jsonEndPosition - jsonStartPosition - 8);
                                     }
                                     logFileContent.Close();
                                 }

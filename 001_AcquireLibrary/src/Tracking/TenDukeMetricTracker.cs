@@ -47,8 +47,8 @@ namespace Acquire.Library.Tracking
             Dictionary<string, object> properties = new Dictionary<string, object>();
             GetCommonProperties(properties, commandMetric);
 
-            // IsAcquire selects the test event source suffix in TenDukeTracker.
-            this.tenDukeTracker.Track(commandMetric.Name, properties, commandMetric.IsAcquire);
+            // IsGalsavex selects the test event source suffix in TenDukeTracker.
+            this.tenDukeTracker.Track(commandMetric.Name, properties, commandMetric.IsGalsavex);
         }
 
     }

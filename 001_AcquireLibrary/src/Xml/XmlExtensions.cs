@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
-using Acquire.Library.Extensions;
 using Acquire.Library.Serialization;
 
 namespace Acquire.Library.Xml
@@ -253,7 +252,7 @@ namespace Acquire.Library.Xml
         /// Returns null for a null exception. Otherwise returns an element with Type, Message and
         /// StackTrace, with inner exceptions nested recursively as InnerException elements.
         /// </summary>
-        public static XElement CreateExceptionXml(this Exception exception, string elementName)
+        public static XElement CreateExceptionXml(this Exception exception, string elementName = "Exception")
         {
             if (exception == null)
             {

@@ -102,8 +102,8 @@ namespace Acquire.Direct.Definitions
             var holeids = MarshalAcquireData.GetFromHStringArray(ptrToHoleIDs);
             var projects = MarshalAcquireData.GetFromHStringArray(ptrToProjects);
             // release the unmanaged memory
-            AcqInterfaceNativeMethods.AcqHDestroyHWordArray(ptrToHoleIDs);
-            AcqInterfaceNativeMethods.AcqHDestroyHWordArray(ptrToProjects);
+            AcqInterfaceNativeMethods.AcqHDestroyHStrArray(ptrToHoleIDs);
+            AcqInterfaceNativeMethods.AcqHDestroyHStrArray(ptrToProjects);
 
             var ids = new ObjectID[holeids.Length];
             for (var i = 0; i < ids.Length; i++)

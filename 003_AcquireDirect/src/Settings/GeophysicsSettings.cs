@@ -85,6 +85,16 @@ namespace Acquire.Direct.Settings
         #endregion
 
         #region Methods
+        /// <summary>
+        /// The path the marshalling helpers take: keeps the stream and page indexes, then loads
+        /// the page with its geophysics flags.
+        /// </summary>
+        public override void SetData(int parentIndex, int index, SybeViaConnection connection, IAcqBase data)
+        {
+            streamIndex = parentIndex;
+            pageIndex = index;
+            SetData(connection, (AcqGeophysSelection)data);
+        }
         public void SetData(SybeViaConnection connection, IAcqBase data)
         {
             SetData(connection, data as AcqGeophysSelection);
@@ -97,7 +107,7 @@ namespace Acquire.Direct.Settings
         {
             // The cast to IAcqBase is needed to pick the four-argument overload; calling with
             // AcqGeophysSelection directly would resolve back to this method.
-            SetData(streamIndex,pageIndex,connection, (IAcqBase)acqData);
+            base.SetData(streamIndex,pageIndex,connection, (IAcqBase)acqData);
 
             // Interop flags are integers: any non-zero value means selected.
             SelectOnlyDepthStep = acqData.SelectDepthStepOnly != 0;

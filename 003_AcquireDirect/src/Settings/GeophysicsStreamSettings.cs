@@ -9,7 +9,7 @@ namespace Acquire.Direct.Settings
     /// Holds one geophysics output stream: its name and its page selections, one GeophysicsSettings
     /// per interop selection.
     /// </summary>
-    internal class GeophysicsStreamSettings : IGeophysicsStreamSettings
+    internal class GeophysicsStreamSettings : IGeophysicsStreamSettings, ISelectionBase
     {
         #region Fields
 

@@ -6,7 +6,7 @@ namespace Acquire.Direct.Settings
     /// <summary>
     /// Holds a grid name and the names of its coordinate sets, copied from and to an AcqGridInput.
     /// </summary>
-    internal class GridCoordinateSets : IGridCoordinateSets, Data.IBase
+    internal class GridCoordinateSets : IGridCoordinateSets, Data.IBase, ISelectionBase
     {
         #region Properties
 

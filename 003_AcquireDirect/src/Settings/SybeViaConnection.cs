@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Acquire.Direct.GarriZoDefinitions;
+using Acquire.Direct.AcqDirectDefinitions;
 using Acquire.Direct.AggregateData;
 using Acquire.Direct.Definitions;
 using Acquire.Direct.Marshaling;
@@ -181,7 +181,7 @@ namespace Acquire.Direct.Settings
                 {
                     // The structure is copied out here, before AcqHDeleteParams releases the
                     // native memory.
-                    ParamData paramData = new ParamData((GarriZoParam)Marshal.PtrToStructure(ptrParamData, typeof(GarriZoParam)));
+                    ParamData paramData = new ParamData((AcqDirectParam)Marshal.PtrToStructure(ptrParamData, typeof(AcqDirectParam)));
 
                     AcqInterfaceNativeMethods.AcqHDeleteParams(sybeViaHandle, ptrParamData);
 
@@ -197,7 +197,7 @@ namespace Acquire.Direct.Settings
                 ParamData paramData = value as ParamData;
                 if (paramData != null)
                 {
-                    IntPtr ptrParameters = MarshalAcquireData.AllocatePointerToStructure(paramData.GarriZoParameters);
+                    IntPtr ptrParameters = MarshalAcquireData.AllocatePointerToStructure(paramData.AcqDirectParameters);
                     AcqInterfaceNativeMethods.AcqHSetParams(sybeViaHandle, ptrParameters);
                     
                     // Replaces the cached selection so Options reflects the parameters just set.
@@ -339,7 +339,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrGarriZoParam = AcqInterfaceNativeMethods.AcqHLoadParams(sybeViaHandle, fileName);
             if (ptrGarriZoParam != IntPtr.Zero)
             {
-                ParamData paramData = new ParamData((GarriZoParam)Marshal.PtrToStructure(ptrGarriZoParam, typeof(GarriZoParam)));
+                ParamData paramData = new ParamData((AcqDirectParam)Marshal.PtrToStructure(ptrGarriZoParam, typeof(AcqDirectParam)));
 
                 AcqInterfaceNativeMethods.AcqHDeleteParams(sybeViaHandle, ptrGarriZoParam);
 
@@ -363,7 +363,7 @@ namespace Acquire.Direct.Settings
             {
                 // This writes the given parameters, not the session's current ones. A nonzero
                 // native result means saved.
-                IntPtr ptrParameters = MarshalAcquireData.AllocatePointerToStructure(p.GarriZoParameters);
+                IntPtr ptrParameters = MarshalAcquireData.AllocatePointerToStructure(p.AcqDirectParameters);
                 return AcqInterfaceNativeMethods.AcqHSaveParams(sybeViaHandle, fileName, ptrParameters) != 0;
             }
             else throw new NotSupportedException("Unknown IParamData implementation.");
@@ -453,7 +453,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrFieldType = MarshalAcquireData.CreatePtrToHWordArray();
             
             AcqInterfaceNativeMethods.AcqHGetCollarFieldDefinitions(sybeViaHandle, ptrFields, ptrCharacteristics, ptrPrecision, ptrFieldType);
-            IField[] f = FieldDefinitions.GetFields(fields, ptrCharacteristics, ptrPrecision, ptrFieldType);
+            IField[] f = FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision);
             return f;
         }
 
@@ -471,7 +471,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrFieldType = MarshalAcquireData.CreatePtrToHWordArray();
 
             AcqInterfaceNativeMethods.AcqHGetSurveyFieldDefinitions(sybeViaHandle, ptrFields, ptrCharacteristics, ptrPrecision, ptrFieldType);
-            IField[] f = FieldDefinitions.GetFields(fields, ptrCharacteristics, ptrPrecision, ptrFieldType);
+            IField[] f = FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision);
             return f;
         }
 
@@ -509,7 +509,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrFieldType = MarshalAcquireData.CreatePtrToHWordArray();
 
             AcqInterfaceNativeMethods.AcqHGetPageGeologyFieldDefinitions(sybeViaHandle, page, ptrFields, ptrCharacteristics, ptrPrecision, ptrFieldType);
-            IField[] f = FieldDefinitions.GetFields(fields, ptrCharacteristics, ptrPrecision, ptrFieldType);
+            IField[] f = FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision);
             return f;
         }
 
@@ -535,7 +535,7 @@ namespace Acquire.Direct.Settings
             AcqInterfaceNativeMethods.AcqHGetGeophysicsFieldDefinitions(sybeViaHandle, stream, page, ptrFields, 
                 ptrCharacteristics, ptrPrecision, ptrFieldType, ptrUnits);
 
-            IField[] f = FieldDefinitions.GetFields(fields, ptrCharacteristics, ptrPrecision, ptrFieldType, ptrUnits);
+            IField[] f = FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision, ptrUnits);
             return f;
         }
 
@@ -553,7 +553,7 @@ namespace Acquire.Direct.Settings
             // modes skip it.
             if (Mode == OperationMode.Drillholes || Mode == OperationMode.PointSamples)
             {
-                IntPtr ptrParameters = MarshalAcquireData.AllocatePointerToStructure(selection.GarriZoOptions);
+                IntPtr ptrParameters = MarshalAcquireData.AllocatePointerToStructure(selection.AcqDirectOptions);
                 AcqInterfaceNativeMethods.AcqHUpdateSettings4(sybeViaHandle, ptrParameters);
             }
 
@@ -574,13 +574,13 @@ namespace Acquire.Direct.Settings
             // array.
             if (spatial != null && spatial.WasDataSet())
             {
-                IntPtr ptrSpatialSettings = MarshalAcquireData.AllocatePointerToStructure(selection.GarriZoSpatialSettings);
+                IntPtr ptrSpatialSettings = MarshalAcquireData.AllocatePointerToStructure(selection.AcqDirectSpatialSettings);
                 AcqInterfaceNativeMethods.AcqHSetSpatialOptions(sybeViaHandle, ptrSpatialSettings);
 
                 int cnt = spatial.PolygonData.Count();
                 if (cnt > 0)
                 {
-                    IntPtr ptrPoints = MarshalAcquireData.MarshalArray<Data.Coordinate, GarriZoDefinitions.AcqXCoordType>(spatial.PolygonCooridnates);
+                    IntPtr ptrPoints = MarshalAcquireData.MarshalArray<Data.Coordinate, AcqDirectDefinitions.AcqXCoordType>(spatial.PolygonCooridnates);
                     AcqInterfaceNativeMethods.AcqHSetLimitPolygon(sybeViaHandle, cnt, ptrPoints);
                 }
             }
@@ -604,7 +604,7 @@ namespace Acquire.Direct.Settings
                 // The collar defines the query tables.
                 CollarSettings collar = selection.Collar as CollarSettings;
                 AcqInterfaceNativeMethods.AcqHSetCollarFields(sybeViaHandle,
-                    MarshalAcquireData.AllocatePointerToStructure(collar.GarriZoFieldSettings));
+                    MarshalAcquireData.AllocatePointerToStructure(collar.AcqDirectFieldSettings));
             }
 
             // eqID is the position in AssaySettings. It must follow the same order
@@ -687,7 +687,7 @@ namespace Acquire.Direct.Settings
         /// <returns>The relative date time for 1899</returns>
         public DateTime GetServerTime()
         {
-            return TypesMapping.GetTimeFromGarriZoTime(AcqInterfaceNativeMethods.AcqHGetServerTime(sybeViaHandle));
+            return TypesMapping.GetTimeFromAcqDirectTime(AcqInterfaceNativeMethods.AcqHGetServerTime(sybeViaHandle));
         }
 
         /// <summary>
@@ -703,7 +703,7 @@ namespace Acquire.Direct.Settings
             ApplySelectionOptions();
 
             return AcqInterfaceNativeMethods.AcqHGetModifiedDataFromAcquire(sybeViaHandle,
-                TypesMapping.GetGarriZoTime(timeChange)) != 0;
+                TypesMapping.GetAcqDirectTime(timeChange)) != 0;
         }
 
         /// <summary>
@@ -713,10 +713,10 @@ namespace Acquire.Direct.Settings
         public IEnumerable<IObjectID> GetDeletedObjects()
         {
             IntPtr ptrHoles = MarshalAcquireData.CreatePtrToHStringArray();
-            IntPtr ptrPoints = MarshalAcquireData.CreatePtrToHStringArray();
-            AcqInterfaceNativeMethods.AcqHGetDeletedHoles(sybeViaHandle, ptrHoles, ptrPoints, false, -1);
+            IntPtr ptrProjects = MarshalAcquireData.CreatePtrToHStringArray();
+            AcqInterfaceNativeMethods.AcqHGetDeletedHoles(sybeViaHandle, ptrHoles, ptrProjects, false, -1);
 
-            return FieldDefinitions.GetObjectIDs(ptrHoles, ptrPoints);
+            return FieldDefinitions.GetObjectIDs(ptrHoles, ptrProjects);
         }
 
         /// <summary>
@@ -731,9 +731,9 @@ namespace Acquire.Direct.Settings
             IntPtr ptrData = AcqInterfaceNativeMethods.AcqHGetAcquireData(sybeViaHandle, index);
             if (ptrData.ToInt64() != 0)
             {
-                GarriZoDefinitions.AcquireObject acqObject =
-                    (GarriZoDefinitions.AcquireObject)Marshal.PtrToStructure(
-                    ptrData, typeof(GarriZoDefinitions.AcquireObject));
+                AcqDirectDefinitions.AcquireObject acqObject =
+                    (AcqDirectDefinitions.AcquireObject)Marshal.PtrToStructure(
+                    ptrData, typeof(AcqDirectDefinitions.AcquireObject));
 
                 Data.AcquireDataEx data = new Data.AcquireDataEx(acqObject);
 
@@ -773,9 +773,9 @@ namespace Acquire.Direct.Settings
             // pointer must not be used after AcqHDeleteAggregateData.
             if (ptrData.ToInt64() != 0)
             {
-                GarriZoDefinitions.AcqAggregateCatalog catalog =
-                    (GarriZoDefinitions.AcqAggregateCatalog)Marshal.PtrToStructure(
-                    ptrData, typeof(GarriZoDefinitions.AcqAggregateCatalog));
+                AcqDirectDefinitions.AcqAggregateCatalog catalog =
+                    (AcqDirectDefinitions.AcqAggregateCatalog)Marshal.PtrToStructure(
+                    ptrData, typeof(AcqDirectDefinitions.AcqAggregateCatalog));
 
                 AggregateData.Aggregates data = new AggregateData.Aggregates(catalog);
 
@@ -990,8 +990,8 @@ namespace Acquire.Direct.Settings
                 if (selection.SpatialSelection as SpatialSettings != null)
                 {
                     SpatialSettings s = selection.SpatialSelection as SpatialSettings;
-                    s.SetData((GarriZoDefinitions.AcqSpatialSettings)Marshal.PtrToStructure(
-                        ptrSpatial, typeof(GarriZoDefinitions.AcqSpatialSettings)));
+                    s.SetData((AcqDirectDefinitions.AcqSpatialSettings)Marshal.PtrToStructure(
+                        ptrSpatial, typeof(AcqDirectDefinitions.AcqSpatialSettings)));
 
                     // Options is safe from recursion here only because selection was assigned at
                     // 798, so the getter does not call GetCurrentOptions again. Both lookups use
@@ -1017,7 +1017,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrTables = AcqInterfaceNativeMethods.AcqHGetCacheTablesNames(sybeViaHandle);
             if (ptrTables != IntPtr.Zero)
             {
-                GarriZoDefinitions.AcqCacheTables tables = (GarriZoDefinitions.AcqCacheTables)Marshal.PtrToStructure(ptrTables, typeof(GarriZoDefinitions.AcqCacheTables));
+                AcqDirectDefinitions.AcqCacheTables tables = (AcqDirectDefinitions.AcqCacheTables)Marshal.PtrToStructure(ptrTables, typeof(AcqDirectDefinitions.AcqCacheTables));
                 CacheTables tbls = new CacheTables();
                 tbls.SetData(tables);
                 tbls.GetData(selection);
@@ -1055,16 +1055,16 @@ namespace Acquire.Direct.Settings
             switch (Mode)
             {
                 case OperationMode.Drillholes:
-                    opMode = IsSilent ? AcqOperationMode.SILENT_SELECT_DRILLHOLES : AcqOperationMode.SELECT_DRILLHOLES;
+                    opMode = IsSilent ? AcqOperationMode.SELECT_DRILLHOLES_SILENT : AcqOperationMode.SELECT_DRILLHOLES;
                     break;
                 case OperationMode.PointSamples:
-                    opMode = IsSilent ? AcqOperationMode.SILENT_SELECT_POINT_SAMPLES : AcqOperationMode.SELECT_POINT_SAMPLES;
+                    opMode = IsSilent ? AcqOperationMode.SELECT_POINTSAMPLES_SILENT : AcqOperationMode.SELECT_POINTSAMPLES;
                     break;
                 case OperationMode.DrillholesAggregate:
-                    opMode = IsSilent ? AcqOperationMode.SILENT_DRILLHOLE_AGGREGATE : AcqOperationMode.DRILLHOLE_AGGREGATE;
+                    opMode = IsSilent ? AcqOperationMode.SELECT_DRILLHOLES_AGGREGATE_SILENT : AcqOperationMode.SELECT_DRILLHOLES_AGGREGATE;
                     break;
                 case OperationMode.PointSamplesAggregate:
-                    opMode = IsSilent ? AcqOperationMode.SILENT_POINT_SAMPLE_AGGREGATE : AcqOperationMode.POINT_SAMPLE_AGGREGATE;
+                    opMode = IsSilent ? AcqOperationMode.SELECT_POINTSAMPLES_AGGREGATE_SILENT : AcqOperationMode.SELECT_POINTSAMPLES_AGGREGATE;
                     break;
             }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 
 using Acquire.Library.Database;
+using Acquire.Library.Integration;
 using Newtonsoft.Json;
 
 namespace Acquire.Reflex.Models

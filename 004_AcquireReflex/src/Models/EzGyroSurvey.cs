@@ -11,11 +11,11 @@ namespace Acquire.Reflex.Models
     [ImportCompound(ReflexIntegrationSectionTypes.EzGyroSurvey)]
     public class EzGyroSurvey : BaseImportRow
     {
-        [ImportField(ElementType._char, identity: true)]
+        [ImportField(ElementType._char, identity: true, parentField: true)]
         [Newtonsoft.Json.JsonIgnore]
         public string ProjectName { get; set; }
 
-        [ImportField(ElementType._char, identity: true)]
+        [ImportField(ElementType._char, identity: true, parentField: true)]
         [Newtonsoft.Json.JsonIgnore]
         public string DrillholeName { get; set; }
 

@@ -1,6 +1,5 @@
 using System;
 using Acquire.Library.Database;
-using Acquire.Reflex.Extensions;
 using Newtonsoft.Json;
 
 namespace Acquire.Reflex.Models
@@ -16,14 +15,14 @@ namespace Acquire.Reflex.Models
         /// <summary>
         /// Gets or sets the Name of the project.
         /// </summary>
-        [ImportField(ElementType.STRING)]
+        [ImportField(ElementType.STRING, parentField: true)]
         [JsonIgnore]
         public string ProjectName { get; set; }
 
         /// <summary>
         /// Gets or sets the Name of the drillhole.
         /// </summary>
-        [ImportField(ElementType.STRING)]
+        [ImportField(ElementType.STRING, parentField: true)]
         [JsonIgnore]
         public string DrillholeName { get; set; }
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace Galsavex.Library.Tracking
+namespace Acquire.Library.Tracking
 {
     /// <summary>
     /// A wrapper class to house the metric data before it's logged

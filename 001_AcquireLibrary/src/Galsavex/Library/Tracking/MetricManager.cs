@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Galsavex.Library.Database;
+using Acquire.Library.Database;
 
-namespace Galsavex.Library.Tracking
+namespace Acquire.Library.Tracking
 {
     /// <summary>
     /// Managages the collection and routing of galsaVex metric data
@@ -111,8 +111,8 @@ namespace Galsavex.Library.Tracking
             {
                 if (disposing)
                 {
-                    // The licence tracker is not disposed here, only the general and telemetry
-                    // trackers are.
+                    // Disposing each Serilog tracker flushes its async sink to the file.
+                    this.serilogLicenceTracker.Dispose();
                     this.serilogTracker.Dispose();
                     this.tendukeTracker.Dispose();
                 }

@@ -1,4 +1,4 @@
-using Galsavex.Library.GalsavexLink;
+using Acquire.Library.AcquireLink;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace Galsavex.Library.Tracking
+namespace Acquire.Library.Tracking
 {
     /// <summary>
     /// An galsaVex metric tracker that can handle outbound writing of a metric to an external source
@@ -88,7 +88,7 @@ namespace Galsavex.Library.Tracking
                     string machineName = (string)managementObject["CSName"];
                     string machineSerial = (string)managementObject["SerialNumber"];
 
-                    machineLockingCode = Marshal.PtrToStringAnsi(GalsavexNativeMethods.GetLocalMachineLockingCode());
+                    machineLockingCode = Marshal.PtrToStringAnsi(AcquireNativeMethods.GetLocalMachineLockingCode());
                 }
                 catch (Exception)
                 {

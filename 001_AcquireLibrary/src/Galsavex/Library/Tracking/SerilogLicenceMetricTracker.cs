@@ -1,11 +1,11 @@
-using Galsavex.Library.Settings;
+using Acquire.Library.Settings;
 using Serilog;
 using Serilog.Events;
 using System;
 using System.Configuration;
 using System.IO;
 
-namespace Galsavex.Library.Tracking
+namespace Acquire.Library.Tracking
 {
     /// <summary>
     /// A metric tracker that provides a target for sending metrics to a file using the Serilog libraries

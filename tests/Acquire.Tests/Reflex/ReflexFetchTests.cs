@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Xml.Serialization;
+using Acquire.Library.Database;
+using Acquire.Library.Security;
+using Acquire.Library.Settings;
+using Acquire.Reflex;
+using Acquire.Tests.Database;
+using ReflexHubStandIn;
+using Xunit;
+
+namespace Acquire.Tests.Reflex
+{
+    /// <summary>
+    /// A fetch from the hub stand-in into a database of its own that holds the Reflex settings.
+    /// </summary>
+    public class ReflexFetchTests : IClassFixture<SqlServerFixture>
+    {
+        private readonly SqlServerFixture database;
+
+        public ReflexFetchTests(SqlServerFixture database)
+        {
+            this.database = database;
+        }
+
+        [Fact]
+        public void OnePassStoresConfirmsAndLogsTheHubsDataAndTheNextPassStoresNothing()
+        {
+            var payload = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "payload.json"));
+            var port = FreePort();
+            using (var hub = new Hub(port, payload, "integration-key", "subscription-key"))
+            {
+                hub.Start();
+                var db = new DatabaseAccess(database.ConnectionString);
+                var settings = new DatabaseSettings(db);
+                settings.SetSetting(new Setting("Reflex", "ApiUrl"), $"http://127.0.0.1:{port}/api/data");
+                settings.SetSetting(new Setting("Reflex", "ApiSubscriptionKey"), Encode("subscription-key"));
+                settings.SetSetting(new Setting("Reflex", "IntegrationKey"), "integration-key");
+                settings.Save();
+
+                var reflex = new ReflexIntegration();
+                reflex.SaveLatestData(db);
+                reflex.SaveLatestData(db);
+
+                var sections = db.LoadIntegrationData(Enum.GetValues(typeof(ReflexIntegrationSectionTypes)).Cast<ReflexIntegrationSectionTypes>());
+                Assert.Equal(17, sections.Count);
+                Assert.Single(sections.Select(s => s["INTEGRATIONID"]).Distinct());
+                Assert.Equal(payload, sections[0]["INTEGRATIONDATA"]);
+                Assert.Equal("Reflex", sections[0]["INTEGRATIONTYPE"]);
+                Assert.True(new DatabaseSettings(db).TryGetSetting(new Setting("Reflex", "LastSuccessfulDate"), out string lastSuccess));
+                Assert.True(DateTime.UtcNow - DateTime.Parse(lastSuccess).ToUniversalTime() < TimeSpan.FromMinutes(5));
+                Assert.Equal(new[] { "Received latest Reflex data from API" }, ReflexLog(database.ConnectionString));
+            }
+        }
+
+        /// <summary>
+        /// The subscription key as the settings hold it: encoded, in an XmlSerializer byte[] document.
+        /// </summary>
+        private static string Encode(string key)
+        {
+            using (var writer = new StringWriter())
+            {
+                new XmlSerializer(typeof(byte[])).Serialize(writer, FileObfuscation.SimpleEncode(key));
+                return writer.ToString();
+            }
+        }
+
+        internal static List<string> ReflexLog(string connectionString)
+        {
+            using (var connection = new SqlConnection(connectionString))
+            using (var command = new SqlCommand("SELECT [MESSAGE] FROM [dbo].[AUTO_LOG] WHERE [CONTEXT] = 'Reflex' AND [LOGTYPEID] = 2", connection))
+            {
+                connection.Open();
+                using (var reader = command.ExecuteReader())
+                {
+                    var messages = new List<string>();
+                    while (reader.Read())
+                    {
+                        messages.Add(reader.GetString(0));
+                    }
+
+                    return messages;
+                }
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+
+    /// <summary>
+    /// A fetch from a database of its own that holds no Reflex settings.
+    /// </summary>
+    public class ReflexMissingSettingsTests : IClassFixture<SqlServerFixture>
+    {
+        private readonly SqlServerFixture database;
+
+        public ReflexMissingSettingsTests(SqlServerFixture database)
+        {
+            this.database = database;
+        }
+
+        [Fact]
+        public void FetchWithoutSettingsIsLoggedAndRefused()
+        {
+            var db = new DatabaseAccess(database.ConnectionString);
+
+            var error = Assert.Throws<Exception>(() => new ReflexIntegration().SaveLatestData(db));
+
+            Assert.Equal(new[] { error.Message }, ReflexFetchTests.ReflexLog(database.ConnectionString));
+            Assert.Empty(db.LoadIntegrationData(new[] { ReflexIntegrationSectionTypes.EzGyroSurvey }));
+        }
+    }
+}
