@@ -68,7 +68,7 @@ namespace Acquire.Tests.Database
             }
         }
 
-        private static string FindRoot()
+        internal static string FindRoot()
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
             {
@@ -81,7 +81,7 @@ namespace Acquire.Tests.Database
             throw new InvalidOperationException("stubs/SqlServer was not found above " + AppDomain.CurrentDomain.BaseDirectory);
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
