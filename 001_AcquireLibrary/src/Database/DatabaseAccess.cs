@@ -611,8 +611,9 @@ namespace Acquire.Library.Database
                     var cmd = new SqlCommand(sql, conn);
                     cmd.Parameters.Add("@jid", SqlDbType.Int).Value = jobId;
                     var param = cmd.Parameters.Add("@fr", SqlDbType.DateTime);
-                    // With no bounds, everything from the earliest date up to now is matched.
-                    param.Value = from?.ToUniversalTime() ?? DateTime.MinValue.ToUniversalTime();
+                    // With no bounds, everything from the earliest date a datetime column holds up
+                    // to now is matched.
+                    param.Value = from?.ToUniversalTime() ?? System.Data.SqlTypes.SqlDateTime.MinValue.Value;
                     cmd.Parameters.Add("@to", SqlDbType.DateTime).Value = to?.ToUniversalTime() ?? DateTime.UtcNow;
                     cmd.ExecuteNonQuery();
                     conn.Close();

@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using Acquire.Library.Database;
+using Acquire.Library.Settings;
+using Acquire.Tests.Database;
+using Xunit;
+
+namespace Acquire.Tests.Settings
+{
+    /// <summary>PLAN job 9: settings in System.config and in the database, set, saved, read back and cleared.</summary>
+    [Collection(SqlServerCollection.Name)]
+    public class SettingsTests
+    {
+        private const string PlainConfig =
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><configSections>" +
+            "<sectionGroup name=\"userSettings\" type=\"System.Configuration.UserSettingsGroup, System, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089\">" +
+            "<section name=\"System\" type=\"System.Configuration.ClientSettingsSection, System, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089\" allowExeDefinition=\"MachineToLocalUser\" />" +
+            "</sectionGroup></configSections><userSettings><System>" +
+            "<setting name=\"ConfigurationConnection\" serializeAs=\"String\"><value>Data Source=db;Initial Catalog=Config</value></setting>" +
+            "</System></userSettings></configuration>";
+
+        private readonly SqlServerFixture database;
+
+        public SettingsTests(SqlServerFixture database)
+        {
+            this.database = database;
+        }
+
+        /// <summary>A connection string written in plain text is read as it is and stored again encrypted.</summary>
+        [Fact]
+        public void SystemConfigSettingsAreSetSavedReadAndCleared()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "Acquire.Tests." + Guid.NewGuid().ToString("N"));
+            var path = Path.Combine(folder, "System.config");
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(path, PlainConfig);
+                var settings = new SystemConfigSettings(path);
+                Assert.True(settings.TryGetSetting(SystemConfigSettings.ConfigurationConnectionSetting, out string connection));
+                Assert.Equal("Data Source=db;Initial Catalog=Config", connection);
+                Assert.DoesNotContain("Initial Catalog", File.ReadAllText(path));
+
+                settings.SetSetting(SystemConfigSettings.MailServerNameSetting, "127.0.0.1");
+                settings.SetSetting(SystemConfigSettings.MailServerPortSetting, 2525);
+                settings.Save();
+                settings = new SystemConfigSettings(path);
+                Assert.True(settings.TryGetSetting(SystemConfigSettings.ConfigurationConnectionSetting, out connection));
+                Assert.Equal("Data Source=db;Initial Catalog=Config", connection);
+                Assert.True(settings.TryGetSetting(SystemConfigSettings.MailServerPortSetting, out int port));
+                Assert.Equal(2525, port);
+
+                settings.ClearSetting(SystemConfigSettings.MailServerNameSetting);
+                settings.Save();
+                Assert.False(new SystemConfigSettings(path).TryGetSetting(SystemConfigSettings.MailServerNameSetting, out string _));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void DatabaseSettingsAreSetSavedReadAndCleared()
+        {
+            var db = new DatabaseAccess(database.ConnectionString);
+            var text = new Setting("Tests", "Text");
+            var number = new Setting("Tests", "Number");
+            var settings = new DatabaseSettings(db);
+            settings.SetSetting(text, "a");
+            settings.SetSetting(number, 5);
+            settings.Save();
+            Assert.Equal(string.Empty, db.LastError);
+
+            settings = new DatabaseSettings(db);
+            Assert.True(settings.TryGetSetting(number, out int five));
+            Assert.Equal(5, five);
+            settings.SetSetting(number, "7");
+            settings.ClearSetting(text);
+            Assert.Throws<ArgumentException>(() => settings.SetSetting(number, 1.5));
+            settings.Save();
+            Assert.Equal(string.Empty, db.LastError);
+
+            settings = new DatabaseSettings(db);
+            Assert.True(settings.TryGetSetting(number, out int seven));
+            Assert.Equal(7, seven);
+            Assert.True(settings.TryGetSetting(text, out string cleared));
+            Assert.Null(cleared);
+        }
+    }
+}
