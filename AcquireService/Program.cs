@@ -93,6 +93,8 @@ namespace Acquire.Service
                 }) { IsBackground = true }.Start();
             }
 
+            // The settings are read once: System.config is loaded on first use and then kept.
+            var mailServer = MailHelper.GetMailServerConfiguration(systemSettings);
             var workers = new List<Task>();
             var lastPass = DateTime.Now - PassInterval;
             do
@@ -107,7 +109,7 @@ namespace Acquire.Service
 
                 foreach (var database in databases)
                 {
-                    new MailQueue().SendAllMail(database, MailHelper.GetMailServerConfiguration(systemSettings));
+                    new MailQueue().SendAllMail(database, mailServer);
                     FetchReflexData(database);
                 }
             }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Xml.Serialization;
 using Acquire.Library.Database;
 using Acquire.Library.Security;
@@ -32,7 +30,7 @@ namespace Acquire.Tests.Reflex
         public void OnePassStoresConfirmsAndLogsTheHubsDataAndTheNextPassStoresNothing()
         {
             var payload = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "payload.json"));
-            var port = FreePort();
+            var port = SqlServerFixture.FreePort();
             using (var hub = new Hub(port, payload, "integration-key", "subscription-key"))
             {
                 hub.Start();
@@ -87,15 +85,6 @@ namespace Acquire.Tests.Reflex
                     return messages;
                 }
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 
