@@ -140,7 +140,10 @@ namespace Acquire.Service
             }
         }
 
-        /// <summary>Watches the job's schedule, and the reloaded job's once a run has completed.</summary>
+        /// <summary>
+        /// Watches the job's schedule; once a run has completed, the loader refreshes this same job
+        /// (with a new schedule), whose schedule then takes the old one's place.
+        /// </summary>
         private static void Watch(JobLoader loader, IJob job)
         {
             lock (Schedules)
@@ -150,13 +153,14 @@ namespace Acquire.Service
 
             job.Completed += (sender, e) =>
             {
-                var reloaded = loader.Load(job.Id.Value);
+                var finished = job.Schedule;
                 lock (Schedules)
                 {
-                    Schedules.Remove(job.Schedule);
+                    // Jobs of one loader may complete together, and the loader is not thread-safe.
+                    loader.Load(job.Id.Value);
+                    Schedules.Remove(finished);
+                    Schedules.Add(job.Schedule);
                 }
-
-                Watch(loader, reloaded);
             };
         }
 

@@ -60,6 +60,8 @@ namespace Acquire.Reflex
                 progressCallback?.Invoke("Reading response from the IMDEXHUB-IQ");
                 var streamReader = new StreamReader(responseStream);
                 var responseText = streamReader.ReadToEnd();
+                // Closing the reader frees the connection, or later requests wait for it.
+                streamReader.Close();
 
                 // An empty JSON array means nothing new, so nothing is stored or confirmed and the
                 // last-success date is left unchanged.
@@ -141,13 +143,20 @@ namespace Acquire.Reflex
         }
 
         /// <summary>
-        /// The list starts empty, so paging always yields no entries; take or skip of 0 or less
+        /// Pages the integration's own log entries, newest first; take or skip of 0 or less
         /// leaves that step out.
         /// </summary>
         public IEnumerable<LogEntry> GetLogs(IDatabaseAccess dataAccessContext, int take = 50,
             int skip = 0)
         {
-            var logs = new List<LogEntry>();
+            // Log times are stored in UTC.
+            var logs = dataAccessContext.LoadLogs(GetLogTypeContext()).Select(row => new LogEntry
+            {
+                Date = DateTime.SpecifyKind((DateTime)row["LOGDATETIME"], DateTimeKind.Utc),
+                Message = (string)row["MESSAGE"],
+                Description = (string)row["DESCRIPTION"],
+                Details = (string)row["LOGDETAILS"],
+            });
 
             IEnumerable<LogEntry> iqLogs = logs;
 

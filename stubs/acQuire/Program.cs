@@ -71,6 +71,8 @@ namespace Acquire.ClientStandIn
             {
                 foreach (var template in MailTemplateExtensions.GetMailTemplates(database).Where(t => templateIds.Contains(t.MailTemplateId ?? 0)))
                 {
+                    // The service reads the job back from the context when the mail cannot be sent.
+                    template.MailModel.Context = "jobid:" + jobId;
                     queue.AddMessage(database, template.MailModel);
                 }
             }

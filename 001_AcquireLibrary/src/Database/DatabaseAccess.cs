@@ -1485,6 +1485,14 @@ namespace Acquire.Library.Database
             this.AddLog(context, logType, message, "", CreateLogDetailXml(exceptions), null, jobId, cacheGroupId);
         }
 
+        public List<Dictionary<string, object>> LoadLogs(string context)
+        {
+            var names = new List<string> {"[LOGDATETIME]", "[MESSAGE]", "[DESCRIPTION]", "[LOGDETAILS]"};
+            var contextParameter = new SqlParameter("@contx", SqlDbType.NVarChar, cMaxLogContext) {Value = context};
+            // The log id orders entries written within the same instant.
+            return this.LoadValues("[dbo].[AUTO_LOG]", names, null, null, "[CONTEXT] = @contx", "[LOGDATETIME] desc, [LOGID]", false, contextParameter);
+        }
+
         public void DeleteOldLogs(DateTime? from, DateTime to, string context)
         {
             try
@@ -2014,7 +2022,7 @@ namespace Acquire.Library.Database
         }
 
         // Loads a list of values from the database.<br />
-        private List<Dictionary<string, object>> LoadValues(string tableName, List<string> names, string joinTableName = null, List<string> joinFields = null, string filter = null, string orderby = null, bool isascending = true)
+        private List<Dictionary<string, object>> LoadValues(string tableName, List<string> names, string joinTableName = null, List<string> joinFields = null, string filter = null, string orderby = null, bool isascending = true, params SqlParameter[] parameters)
         {
             var retVal = new List<Dictionary<string, object>>();
             try
@@ -2066,6 +2074,7 @@ namespace Acquire.Library.Database
                     using (var cmd = new SqlCommand(sb.ToString(), conn))
                     {
                         cmd.CommandTimeout = this.CommandTimeout;
+                        cmd.Parameters.AddRange(parameters);
                         using (var reader = cmd.ExecuteReader())
                         {
                             while (reader.Read())

@@ -115,6 +115,10 @@ namespace Acquire.Library.Database
         /// </summary>
         void AddLog(String context, int logType, String message, IList<Tuple<String, Exception>> exceptions = null, int? jobId = null, int? cacheGroupId = null);
         /// <summary>
+        /// The log entries written under the context, newest first.
+        /// </summary>
+        List<Dictionary<string, object>> LoadLogs(String context);
+        /// <summary>
         /// A null from leaves the start of the range open; to is always required.
         /// </summary>
         void DeleteOldLogs(DateTime? from, DateTime to, String context);

@@ -44,6 +44,7 @@ namespace Acquire.Tests.Reflex
                 var reflex = new ReflexIntegration();
                 reflex.SaveLatestData(db);
                 reflex.SaveLatestData(db);
+                reflex.SaveLatestData(db);
 
                 var sections = db.LoadIntegrationData(Enum.GetValues(typeof(ReflexIntegrationSectionTypes)).Cast<ReflexIntegrationSectionTypes>());
                 Assert.Equal(17, sections.Count);
@@ -59,7 +60,7 @@ namespace Acquire.Tests.Reflex
         /// <summary>
         /// The subscription key as the settings hold it: encoded, in an XmlSerializer byte[] document.
         /// </summary>
-        private static string Encode(string key)
+        internal static string Encode(string key)
         {
             using (var writer = new StringWriter())
             {
@@ -109,6 +110,44 @@ namespace Acquire.Tests.Reflex
 
             Assert.Equal(new[] { error.Message }, ReflexFetchTests.ReflexLog(database.ConnectionString));
             Assert.Empty(db.LoadIntegrationData(new[] { ReflexIntegrationSectionTypes.EzGyroSurvey }));
+        }
+    }
+
+    /// <summary>
+    /// The integration's own log, from a database of its own, paged newest first.
+    /// </summary>
+    public class ReflexLogTests : IClassFixture<SqlServerFixture>
+    {
+        private readonly SqlServerFixture database;
+
+        public ReflexLogTests(SqlServerFixture database)
+        {
+            this.database = database;
+        }
+
+        [Fact]
+        public void GetLogsPagesTheRefusedAndFailedFetchesNewestFirst()
+        {
+            var db = new DatabaseAccess(database.ConnectionString);
+            var reflex = new ReflexIntegration();
+            var refused = Assert.Throws<Exception>(() => reflex.SaveLatestData(db));
+            var port = SqlServerFixture.FreePort();
+            using (var hub = new Hub(port, "[]", "integration-key", "subscription-key"))
+            {
+                hub.Start();
+                var settings = new DatabaseSettings(db);
+                settings.SetSetting(new Setting("Reflex", "ApiUrl"), $"http://127.0.0.1:{port}/api/data");
+                settings.SetSetting(new Setting("Reflex", "ApiSubscriptionKey"), ReflexFetchTests.Encode("wrong-key"));
+                settings.SetSetting(new Setting("Reflex", "IntegrationKey"), "integration-key");
+                settings.Save();
+                var failed = Assert.Throws<Exception>(() => reflex.SaveLatestData(db));
+
+                var logs = reflex.GetLogs(db).ToList();
+                Assert.Equal(new[] { failed.Message, refused.Message }, logs.Select(l => l.Message));
+                Assert.True(logs[0].Date >= logs[1].Date && DateTime.UtcNow - logs[1].Date < TimeSpan.FromMinutes(5));
+                Assert.Equal(failed.Message, Assert.Single(reflex.GetLogs(db, 1)).Message);
+                Assert.Equal(refused.Message, Assert.Single(reflex.GetLogs(db, 50, 1)).Message);
+            }
         }
     }
 }

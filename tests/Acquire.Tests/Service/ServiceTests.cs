@@ -56,6 +56,13 @@ namespace Acquire.Tests.Service
         }
 
         [Fact]
+        public void MailThatCannotBeSentIsLoggedAgainstItsJob()
+        {
+            var logs = pass.Database.LoadLogs(pass.Misaddressed, null, null);
+            Assert.Contains(logs, l => (string)l["MESSAGE"] == "Mail in queue could not be sent");
+        }
+
+        [Fact]
         public void DueCacheGroupRunsAndIsLogged()
         {
             using (var connection = new SqlConnection(pass.ConnectionString))
@@ -100,6 +107,9 @@ namespace Acquire.Tests.Service
                 template.Save(Database);
                 Nightly = SaveJob("Nightly", template.MailTemplateId.Value, new byte[] { 1 }, new byte[] { 2 });
                 Broken = SaveJob("Broken", null, null, new byte[] { 2 });
+                var misaddressed = new MailTemplateModel("Bad", MailTriggerEventType.Success, new MailModel { ToAddresses = "ops;geo", Subject = "Unsent" });
+                misaddressed.Save(Database);
+                Misaddressed = SaveJob("Misaddressed", misaddressed.MailTemplateId.Value, new byte[] { 1 }, new byte[] { 2 });
 
                 var group = new CachedCompoundGroup(-1, DataStore, Database) { Label = "Forms", Description = "", Schedule = DueNow() };
                 group.FormDefs.Add(new FormDef("Drillhole", "Collar", true));
@@ -141,6 +151,8 @@ namespace Acquire.Tests.Service
             public int Nightly { get; }
 
             public int Broken { get; }
+
+            public int Misaddressed { get; }
 
             public int CacheGroup { get; }
 
