@@ -107,6 +107,9 @@ namespace Acquire.Library.Mail
                     // end element
                     xmlReader.ReadEndElement();
                 }
+
+                // </Value>
+                xmlReader.ReadEndElement();
             }
         }
 
@@ -269,8 +272,6 @@ namespace Acquire.Library.Mail
                     // </AttachmentExpressions>
                     xmlReader.ReadEndElement();
                 }
-
-                xmlReader.ReadEndElement();
             }
             else
             {

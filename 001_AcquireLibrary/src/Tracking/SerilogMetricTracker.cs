@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Configuration;
 using Serilog.Sinks.Async;
@@ -147,6 +148,10 @@ namespace Acquire.Library.Tracking
                         }
                         try
                         {
+                            // Past the size limit the sink goes on in <name><date>_001.txt, _002 and so
+                            // on, and writes to the highest of these, so the seed is read from that one.
+                            logFileName = Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(logFileName)), Path.GetFileNameWithoutExtension(logFileName) + "*" + Path.GetExtension(logFileName))
+                                .OrderBy(f => f.Length).ThenBy(f => f, StringComparer.Ordinal).LastOrDefault();
                             if (File.Exists(logFileName))
                             {
                                 using (StreamReader logFileContent = File.OpenText(logFileName))

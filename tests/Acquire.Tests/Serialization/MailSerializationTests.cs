@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using Acquire.Library.Mail;
 using Acquire.Library.Serialization;
 using Acquire.Library.Xml;
@@ -45,6 +47,26 @@ namespace Acquire.Tests.Serialization
             var attachmentJson = MailAttachmentModel.Serialize(attachment);
             Assert.True(attachment.Equals(MailAttachmentModel.Deserialize(attachmentJson)), attachmentJson);
             Assert.True(attachment.Equals(MailAttachmentModel.Deserialize(attachment.ToXml())));
+        }
+
+        /// <summary>
+        /// A mail with no attachment expressions written as XML reads back equal; the read runs in a task so that a
+        /// reader that never returns fails the test instead of hanging the run.
+        /// </summary>
+        [Fact]
+        public async Task MailModelWithNoAttachmentExpressionsReadsBackFromXml()
+        {
+            var mail = new MailModel { ToAddresses = "a@example.com", Subject = "Done" };
+            string xml;
+            using (var writer = SerializationFormat.Xml.CreateWriter())
+            {
+                writer.WriteObject(mail);
+                xml = writer.ToString();
+            }
+
+            var read = Task.Run(() => new XmlScopeFactory().CreateScope().Deserialize<MailModel>(xml));
+            Assert.Same(read, await Task.WhenAny(read, Task.Delay(TimeSpan.FromSeconds(10))));
+            Assert.True(mail.Equals(await read), xml);
         }
     }
 }

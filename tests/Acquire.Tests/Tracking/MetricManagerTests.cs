@@ -79,6 +79,44 @@ namespace Acquire.Tests.Tracking
             Assert.Contains("'Licence.Checkout' from 'Licensing'", refusals[2]);
         }
 
+        /// <summary>
+        /// Once the day's metric log rolls over on size its records go on in the _001 file, and a manager made again
+        /// chains its first record to the last one written there.
+        /// </summary>
+        [Fact]
+        public void MetricLogHashChainCarriesOnFromTheFileRolledOnSize()
+        {
+            var dataFolder = SystemInformation.DataFolder;
+            var folder = Path.Combine(Path.GetTempPath(), "Acquire.Tests", Guid.NewGuid().ToString("N"));
+            var date = new DateTime(2024, 3, 5, 14, 30, 15, 250, DateTimeKind.Utc);
+            var payload = "{\"Text\":\"" + new string('x', 4000) + "\"}";
+            SystemInformation.DataFolder = folder;
+            try
+            {
+                using (var manager = new MetricManager(null, null, "alice", "L1"))
+                {
+                    for (var i = 0; i < 130; i++)
+                    {
+                        manager.Record(new Metric("Report.Run", MetricType.Information, date, payload));
+                    }
+                }
+
+                using (var manager = new MetricManager(null, null, "alice", "L1"))
+                {
+                    manager.Record(new Metric("Report.Close", MetricType.Information, date, "{}"));
+                }
+            }
+            finally
+            {
+                SystemInformation.DataFolder = dataFolder;
+            }
+
+            var lines = File.ReadAllLines(Path.Combine(folder, "logs", "acQuire Arena - MetricLog -" + DateTime.Now.ToString("yyyyMMdd") + "_001.txt"));
+            var previous = Field(lines[lines.Length - 2], "Hash");
+            var check = Md5("Report.Close|" + date.ToString("yyyy-MM-ddThh:mm:ss.fffZ", CultureInfo.InvariantCulture) + "|||" + previous);
+            Assert.Equal(check, Field(lines.Last(), "Hash"));
+        }
+
         private static string Field(string line, string name)
         {
             return Regex.Match(line, "\"" + name + "\":\"([^\"]*)\"").Groups[1].Value;
