@@ -214,11 +214,12 @@ namespace SqlServerStandIn
                 proc = proc.Split('.').Last().Trim('[', ']');
                 r.ReadUInt16();     // option flags
                 var names = new List<string>();
+                var flags = new List<byte>();
                 var values = new List<object>();
                 while (r.BaseStream.Position < m.Length)
                 {
                     names.Add(Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2)));
-                    r.ReadByte();   // status flags
+                    flags.Add(r.ReadByte());
                     values.Add(ReadValue(r));
                 }
 
@@ -228,6 +229,13 @@ namespace SqlServerStandIn
                     var args = new Dictionary<string, object>();
                     for (var i = 2; i < values.Count; i++)
                     {
+                        // Status 0x02, "default value", comes for Value = null: such a parameter
+                        // has no default here, so SQL Server refuses the call.
+                        if ((flags[i] & 0x02) != 0)
+                        {
+                            throw new SqlError(8178, "The parameterized query '(" + values[1] + ")" + values[0] + "' expects the parameter '" + names[i] + "', which was not supplied.");
+                        }
+
                         args[names[i]] = values[i];
                     }
 

@@ -482,7 +482,7 @@ namespace Acquire.Library.Database
                     var sql = "update [AcqManagement].[Setting] set [SingleValue] = @sv, [ComplexValue] = @cv " +
                               "where [Context] = @ctx and [Name] = @name";
                     var cmd = new SqlCommand(sql, conn);
-                    cmd.Parameters.Add("@sv", SqlDbType.Variant).Value = setting["SingleValue"];
+                    cmd.Parameters.Add("@sv", SqlDbType.Variant).Value = setting["SingleValue"] ?? DBNull.Value;
                     // A null ComplexValue is sent as DBNull, because a null parameter value would
                     // not be sent at all.
                     cmd.Parameters.Add("@cv", SqlDbType.Xml).Value = setting["ComplexValue"] == null ? DBNull.Value : setting["ComplexValue"];

@@ -92,6 +92,22 @@ namespace Acquire.Tests.Database
             Assert.Empty(db.LoadSchedules("[SCHEDULEID] = " + loaded.Schedule.Id));
         }
 
+        /// <summary>A task with a null Description is refused at save, as SQL Server refuses it, not stored to fail at load.</summary>
+        [Fact]
+        public void TaskWithoutDescriptionIsRefusedAtSave()
+        {
+            var db = new DatabaseAccess(ConnectionString);
+            var job = Job.Create("Undescribed task");
+            job.Description = "";
+            job.Schedule.Name = "Once";
+            job.Tasks.Add(new AcquireJobTask("Export", null, true, 1, true, false, new byte[] { 1 }));
+
+            var error = Assert.Throws<SqlException>(() => db.Save(job));
+            Assert.Equal(8178, error.Number);
+            Assert.EndsWith("expects the parameter '@d', which was not supplied.", error.Message);
+            Assert.Equal("Error saving job: " + error.Message, db.LastError);
+        }
+
         [Fact]
         public void CacheGroupIsSavedAndLoaded()
         {
@@ -117,6 +133,7 @@ namespace Acquire.Tests.Database
             var db = new DatabaseAccess(ConnectionString);
             var job = Job.Create("History");
             job.Description = "";
+            job.Schedule.Name = "History";
             db.Save(job);
 
             db.Save(new JobRun(job.Id, db) { TimeStarted = DateTime.Now.AddMinutes(-1) });
@@ -131,7 +148,7 @@ namespace Acquire.Tests.Database
             Assert.Equal(AcquireJobTask.Status.Succeeded, active.TaskRuns.Single().Status);
 
             Assert.True(active.InsertLog(), db.LastError);
-            db.AddLog("Other", 2, "Other", null, null, null, job.Id);
+            db.AddLog("Other", 2, "Other", "", null, null, job.Id);
             var history = JobRun.LoadHistory(job.Id, db);
             Assert.Equal("History", history.Single().Label);
             Assert.Empty(JobRun.LoadHistory(job.Id, db, DateTime.Now));
@@ -180,7 +197,10 @@ namespace Acquire.Tests.Database
             var db = new DatabaseAccess(database.ConnectionString);
             Assert.Empty(db.LoadJobs());
             Assert.Contains("AUTO_JOB", db.LastError);
-            Assert.Throws<SqlException>(() => db.Save(Job.Create("x")));
+            var job = Job.Create("x");
+            job.Description = "";
+            job.Schedule.Name = "x";
+            Assert.Throws<SqlException>(() => db.Save(job));
             Assert.Contains("AUTO_JOB", db.LastError);
         }
     }

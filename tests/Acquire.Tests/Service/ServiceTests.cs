@@ -106,7 +106,7 @@ namespace Acquire.Tests.Service
                 var template = new MailTemplateModel("Done", MailTriggerEventType.Success, new MailModel { ToAddresses = "ops@localhost", Subject = "Nightly done", Body = "Ran." });
                 template.Save(Database);
                 Nightly = SaveJob("Nightly", template.MailTemplateId.Value, new byte[] { 1 }, new byte[] { 2 });
-                Broken = SaveJob("Broken", null, null, new byte[] { 2 });
+                Broken = SaveJob("Broken", null, new byte[0], new byte[] { 2 });
                 var misaddressed = new MailTemplateModel("Bad", MailTriggerEventType.Success, new MailModel { ToAddresses = "ops;geo", Subject = "Unsent" });
                 misaddressed.Save(Database);
                 Misaddressed = SaveJob("Misaddressed", misaddressed.MailTemplateId.Value, new byte[] { 1 }, new byte[] { 2 });
@@ -170,7 +170,7 @@ namespace Acquire.Tests.Service
                 return new Schedule { Name = "now", StartDate = DateTime.Today, StartTime = TimeSpan.Zero };
             }
 
-            /// <summary>A task without a package is one the client cannot load.</summary>
+            /// <summary>A task with an empty package is one the client cannot load.</summary>
             private int SaveJob(string label, int? template, byte[] first, byte[] second)
             {
                 var job = Job.Create(label);
