@@ -21,8 +21,6 @@ namespace Acquire.Reflex
             CastToEnum = castToEnum;
             ParentField = parentField;
             Sequence = sequence;
-            Identity = identity;
-            IsKeyField = isKeyField;
         }
 
         public string FieldName { get; set; }
@@ -35,7 +33,5 @@ namespace Acquire.Reflex
         public Type CastToEnum { get; set; }
         public bool ParentField { get; set; }
         public int Sequence { get; set; }
-        public bool Identity { get; set; }
-        public bool IsKeyField { get; set; }
     }
 }

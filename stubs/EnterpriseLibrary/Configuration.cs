@@ -25,12 +25,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
 
     public class ConfigurationChangedEventArgs : EventArgs
     {
-        public ConfigurationChangedEventArgs(string sectionName)
-        {
-            SectionName = sectionName;
-        }
-
-        public string SectionName { get; private set; }
     }
 
     /// <summary>
@@ -41,10 +35,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
     {
         public ConfigurationElementTypeAttribute(Type configurationType)
         {
-            ConfigurationType = configurationType;
         }
-
-        public Type ConfigurationType { get; private set; }
     }
 
     public interface IConfigurationSource
@@ -165,11 +156,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
 
             public TService GetInstance<TService>()
             {
-                if (typeof(TService) != typeof(LogWriter))
-                {
-                    throw new InvalidOperationException("This container builds only " + typeof(LogWriter).FullName + ".");
-                }
-
                 lock (this)
                 {
                     if (writer == null)

@@ -1,6 +1,6 @@
 // Stand-in for Enterprise Library's log writer (Microsoft.Practices.EnterpriseLibrary.Logging and .Logging.Filters): builds the
-// filters, formatters, listeners and trace sources a loggingConfiguration section names, and sends each entry that passes the
-// filters to the listeners of the sources its categories match.
+// formatters, listeners and trace sources a loggingConfiguration section names, and sends each entry to the listeners of the
+// sources its categories match. The section may name no log filters.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -17,33 +17,16 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging.Filters
 {
     public interface ILogFilter
     {
-        string Name { get; }
-
-        bool Filter(LogEntry log);
     }
 
     /// <summary>
-    /// Lets through entries whose priority lies between the minimum and maximum, both included.
+    /// The priority range Log reads from a configured filter; the writer builds none.
     /// </summary>
     public class PriorityFilter : ILogFilter
     {
-        public PriorityFilter(string name, int minimumPriority, int maximumPriority)
-        {
-            Name = name;
-            MinimumPriority = minimumPriority;
-            MaximumPriority = maximumPriority;
-        }
-
-        public string Name { get; private set; }
-
         public int MinimumPriority { get; private set; }
 
         public int MaximumPriority { get; private set; }
-
-        public bool Filter(LogEntry log)
-        {
-            return log.Priority >= MinimumPriority && log.Priority <= MaximumPriority;
-        }
     }
 }
 
@@ -71,11 +54,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
         public TraceEventType Severity { get; set; }
 
         public DateTime TimeStamp { get; set; }
-
-        public override string ToString()
-        {
-            return new TextFormatter(null).Format(this);
-        }
     }
 
     public interface ILogFormatter
@@ -84,17 +62,16 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
     }
 
     /// <summary>
-    /// Fills a template's tokens from an entry: {timestamp} (UTC) or {timestamp(local)}, {message}, {category}, {priority},
-    /// {eventid}, {severity}, {machine}, {newline} and {tab}. Unknown tokens are left as they are.
+    /// Fills a template's tokens from an entry: {timestamp} (UTC) or {timestamp(local)}, {message}, {category} and
+    /// {severity}. Unknown tokens are left as they are.
     /// </summary>
     public class TextFormatter : ILogFormatter
     {
-        private const string DefaultTemplate = "{timestamp} {severity} [{category}] {message}";
         private readonly string template;
 
         public TextFormatter(string template)
         {
-            this.template = string.IsNullOrEmpty(template) ? DefaultTemplate : template;
+            this.template = template;
         }
 
         public string Format(LogEntry log)
@@ -111,12 +88,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
                     return time.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
                 case "message": return log.Message;
                 case "category": return string.Join(", ", log.Categories);
-                case "priority": return log.Priority.ToString(CultureInfo.InvariantCulture);
-                case "eventid": return log.EventId.ToString(CultureInfo.InvariantCulture);
                 case "severity": return log.Severity.ToString();
-                case "machine": return Environment.MachineName;
-                case "newline": return Environment.NewLine;
-                case "tab": return "\t";
                 default: return null;
             }
         }
@@ -173,22 +145,14 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
 
     public class LogWriter : IDisposable
     {
-        private readonly List<ILogFilter> filters = new List<ILogFilter>();
         private readonly List<TraceListener> listeners = new List<TraceListener>();
-        private readonly LogSource allEvents;
-        private readonly LogSource notProcessed;
         private readonly LogSource errors;
 
         public LogWriter(LoggingSettings settings)
         {
-            foreach (var filter in settings.LogFilters)
+            if (settings.LogFilters.Count > 0)
             {
-                if (ResolveType(filter.Type) != typeof(PriorityFilter))
-                {
-                    throw new ConfigurationErrorsException("The log filter type " + filter.Type + " is not known.");
-                }
-
-                filters.Add(new PriorityFilter(filter.Name, ReadInt(filter.Attributes["minimumPriority"], -1), ReadInt(filter.Attributes["maximumPriority"], int.MaxValue)));
+                throw new ConfigurationErrorsException("The log filter type " + settings.LogFilters[0].Type + " is not known.");
             }
 
             var formatters = settings.Formatters.ToDictionary(x => x.Name, x => (ILogFormatter)new TextFormatter(x.Attributes["template"]));
@@ -200,50 +164,37 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
 
             listeners.AddRange(namedListeners.Values);
             TraceSources = settings.TraceSources.ToDictionary(x => x.Name, x => CreateSource(x, namedListeners));
-            allEvents = CreateSource(settings.SpecialTraceSources.AllEventsTraceSource, namedListeners);
-            notProcessed = CreateSource(settings.SpecialTraceSources.NotProcessedTraceSource, namedListeners);
             errors = CreateSource(settings.SpecialTraceSources.ErrorsTraceSource, namedListeners);
         }
 
         public IDictionary<string, LogSource> TraceSources { get; private set; }
 
+        /// <summary>
+        /// The writer has no filters, so there is none of any type.
+        /// </summary>
         public T GetFilter<T>() where T : class, ILogFilter
         {
-            return filters.OfType<T>().FirstOrDefault();
-        }
-
-        public bool ShouldLog(LogEntry log)
-        {
-            return filters.All(x => x.Filter(log));
+            return null;
         }
 
         /// <summary>
-        /// The sources named by the entry's categories, or the not-processed source when none match, plus the all-events
-        /// source.
+        /// With no filters every entry passes.
+        /// </summary>
+        public bool ShouldLog(LogEntry log)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// The sources named by the entry's categories.
         /// </summary>
         public IEnumerable<LogSource> GetMatchingTraceSources(LogEntry logEntry)
         {
-            var sources = logEntry.Categories.Where(TraceSources.ContainsKey).Select(x => TraceSources[x]).ToList();
-            if (sources.Count == 0 && notProcessed != null)
-            {
-                sources.Add(notProcessed);
-            }
-
-            if (allEvents != null)
-            {
-                sources.Add(allEvents);
-            }
-
-            return sources;
+            return logEntry.Categories.Where(TraceSources.ContainsKey).Select(x => TraceSources[x]).ToList();
         }
 
         public void Write(LogEntry log)
         {
-            if (!ShouldLog(log))
-            {
-                return;
-            }
-
             try
             {
                 foreach (var source in GetMatchingTraceSources(log))
@@ -264,11 +215,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
             {
                 listener.Dispose();
             }
-        }
-
-        private static int ReadInt(string value, int defaultValue)
-        {
-            return string.IsNullOrEmpty(value) ? defaultValue : int.Parse(value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

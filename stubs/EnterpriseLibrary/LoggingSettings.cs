@@ -153,8 +153,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging.Configuration
             ReadElements(section, "formatters", Formatters);
             ReadElements(section, "logFilters", LogFilters);
             ReadElements(section, "categorySources", TraceSources);
-            SpecialTraceSources.AllEventsTraceSource = ReadSource(section.SelectSingleNode("specialSources/allEvents"));
-            SpecialTraceSources.NotProcessedTraceSource = ReadSource(section.SelectSingleNode("specialSources/notProcessed"));
             SpecialTraceSources.ErrorsTraceSource = ReadSource(section.SelectSingleNode("specialSources/errors"));
         }
 
@@ -179,8 +177,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging.Configuration
                 WriteElements(writer, "logFilters", LogFilters);
                 WriteElements(writer, "categorySources", TraceSources);
                 writer.WriteStartElement("specialSources");
-                WriteElement(writer, "allEvents", SpecialTraceSources.AllEventsTraceSource);
-                WriteElement(writer, "notProcessed", SpecialTraceSources.NotProcessedTraceSource);
                 WriteElement(writer, "errors", SpecialTraceSources.ErrorsTraceSource);
                 writer.WriteEndElement();
                 writer.WriteEndElement();

@@ -91,8 +91,8 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging.TraceListeners
 
     /// <summary>
     /// Appends each entry, formatted by the configured formatter, to the file named by the fileName attribute (environment
-    /// variables expanded, the folder made when missing). When the rolling attribute names an interval (Minute, Hour, Day,
-    /// Week, Month or Year) and the file was last written in an earlier interval, the file is first renamed with that time.
+    /// variables expanded, the folder made when missing). When the rolling attribute is Minute and the file was last
+    /// written in an earlier minute, the file is first renamed with that time.
     /// </summary>
     public class RollingFlatFileTraceListener : CustomTraceListener
     {
@@ -152,11 +152,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging.TraceListeners
             switch (interval)
             {
                 case "Minute": return new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0);
-                case "Hour": return new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
-                case "Day": return time.Date;
-                case "Week": return time.Date.AddDays(-(int)time.DayOfWeek);
-                case "Month": return new DateTime(time.Year, time.Month, 1);
-                case "Year": return new DateTime(time.Year, 1, 1);
                 default: throw new ConfigurationErrorsException("The rolling interval " + interval + " is not known.");
             }
         }

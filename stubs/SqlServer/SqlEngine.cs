@@ -13,7 +13,7 @@ namespace SqlServerStandIn
     class Column
     {
         public string Name;
-        public string Type;         // int, bigint, smallint, tinyint, bit, float, datetime, numeric, nvarchar, varbinary, xml, sql_variant
+        public string Type;         // int, smallint, bit, datetime, numeric, nvarchar, varbinary, xml, sql_variant
     }
 
     /// <summary>What one statement gave: a result set, or a count of rows changed (-1: none).</summary>
@@ -156,12 +156,7 @@ namespace SqlServerStandIn
                         {
                             // An expression whose first value was NULL or a blob: its values tell.
                             var first = values.FirstOrDefault();
-                            c.Type = first is byte[] ? "varbinary" : first is string ? "nvarchar" : first is double ? "float" : "int";
-                        }
-
-                        if (c.Type == "int" && values.Any(x => x is long l && (l < int.MinValue || l > int.MaxValue)))
-                        {
-                            c.Type = "bigint";
+                            c.Type = first is byte[] ? "varbinary" : first is string ? "nvarchar" : "int";
                         }
                     }
 
@@ -210,15 +205,11 @@ namespace SqlServerStandIn
             switch (declared?.ToLowerInvariant())
             {
                 case "int": case "integer": return "int";
-                case "bigint": return "bigint";
                 case "smallint": return "smallint";
-                case "tinyint": return "tinyint";
                 case "bit": return "bit";
-                case "float": case "real": return "float";
-                case "datetime": case "smalldatetime": case "date": case "datetime2": return "datetime";
-                case "numeric": case "decimal": return "numeric";
-                case "nvarchar": case "varchar": case "nchar": case "char": case "ntext": case "text": case "sysname": return "nvarchar";
-                case "varbinary": case "binary": case "image": return "varbinary";
+                case "datetime": return "datetime";
+                case "nvarchar": case "varchar": case "text": return "nvarchar";
+                case "varbinary": return "varbinary";
                 case "xml": return "xml";
                 case "sql_variant": return "sql_variant";
                 default: return null;

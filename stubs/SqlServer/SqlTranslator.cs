@@ -112,22 +112,14 @@ namespace SqlServerStandIn
             return new Statement { Sql = Emit(Rewrite(t, schemas)), Verb = t[0].Text.ToLowerInvariant() };
         }
 
-        // The ELSE of an IF at bracket depth 0 and outside any CASE ... END.
+        // The ELSE of an IF at bracket depth 0.
         static int FindElse(List<Tok> t, int from)
         {
-            int depth = 0, cases = 0;
+            var depth = 0;
             for (var j = from; j < t.Count; j++)
             {
                 depth += t[j].Text == "(" ? 1 : t[j].Text == ")" ? -1 : 0;
-                if (t[j].Is("case"))
-                {
-                    cases++;
-                }
-                else if (t[j].Is("end") && cases > 0)
-                {
-                    cases--;
-                }
-                else if (t[j].Is("else") && depth == 0 && cases == 0)
+                if (t[j].Is("else") && depth == 0)
                 {
                     return j;
                 }
@@ -294,12 +286,6 @@ namespace SqlServerStandIn
                 else if (c == '-' && At(sql, i + 1, '-'))
                 {
                     while (i < sql.Length && sql[i] != '\n') i++;
-                    kind = ' ';
-                }
-                else if (c == '/' && At(sql, i + 1, '*'))
-                {
-                    var e = sql.IndexOf("*/", i + 2, StringComparison.Ordinal);
-                    i = e < 0 ? sql.Length : e + 2;
                     kind = ' ';
                 }
                 else if (c == '\'' || ((c == 'N' || c == 'n') && At(sql, i + 1, '\'')))

@@ -256,7 +256,6 @@ namespace SqlServerStandIn
         {
             var rows = new List<object[]>
             {
-                new object[] { 1L, "DBMS_NAME", "SQL Server stand-in" },
                 new object[] { 2L, "DBMS_VER", "SQL Server stand-in - 15.0.2000 on SQLite " + engine.Version },
             };
             return new Result
@@ -295,12 +294,6 @@ namespace SqlServerStandIn
 
                     EnvChange(request == 7 ? 9 : 10, new byte[0], transaction);
                     transaction = new byte[0];
-                    // After the transaction name comes fBeginXact: start the next one at once.
-                    var q = p + 2 + 1 + m[p + 2] * 2;
-                    if (q < m.Length && m[q] == 1)
-                    {
-                        BeginTransaction();
-                    }
                 }
                 else
                 {
@@ -377,9 +370,8 @@ namespace SqlServerStandIn
                 w.Write((ushort)0x0001);
                 switch (c.Type)
                 {
-                    case "int": case "bigint": case "smallint": case "tinyint": w.Write((byte)0x26); w.Write((byte)IntSize(c.Type)); break;
+                    case "int": case "smallint": w.Write((byte)0x26); w.Write((byte)IntSize(c.Type)); break;
                     case "bit": w.Write((byte)0x68); w.Write((byte)1); break;
-                    case "float": w.Write((byte)0x6D); w.Write((byte)8); break;
                     case "datetime": w.Write((byte)0x6F); w.Write((byte)8); break;
                     case "numeric": w.Write(new byte[] { 0x6C, 17, 38, 0 }); break;
                     case "nvarchar": w.Write((byte)0xE7); w.Write((ushort)0xFFFF); w.Write(Collation); break;
@@ -409,7 +401,7 @@ namespace SqlServerStandIn
         {
             switch (type)
             {
-                case "int": case "bigint": case "smallint": case "tinyint":
+                case "int": case "smallint":
                     var size = IntSize(type);
                     w.Write((byte)(v == null ? 0 : size));
                     if (v != null)
@@ -422,10 +414,6 @@ namespace SqlServerStandIn
                 case "bit":
                     w.Write((byte)(v == null ? 0 : 1));
                     if (v != null) w.Write((byte)(Convert.ToInt64(v, CultureInfo.InvariantCulture) != 0 ? 1 : 0));
-                    break;
-                case "float":
-                    w.Write((byte)(v == null ? 0 : 8));
-                    if (v != null) w.Write(Convert.ToDouble(v, CultureInfo.InvariantCulture));
                     break;
                 case "datetime":
                     w.Write((byte)(v == null ? 0 : 8));
@@ -465,15 +453,12 @@ namespace SqlServerStandIn
         }
 
         // A sql_variant value is kept as the bytes the client sent; one written by SQL text is
-        // wrapped here as int, bigint, float or nvarchar.
+        // wrapped here as nvarchar.
         static byte[] Variant(object v)
         {
             switch (v)
             {
                 case byte[] b: return b;
-                case long l when l >= int.MinValue && l <= int.MaxValue: return new byte[] { 0x38, 0 }.Concat(BitConverter.GetBytes((int)l)).ToArray();
-                case long l: return new byte[] { 0x7F, 0 }.Concat(BitConverter.GetBytes(l)).ToArray();
-                case double d: return new byte[] { 0x3E, 0 }.Concat(BitConverter.GetBytes(d)).ToArray();
                 default: return new byte[] { 0xE7, 7 }.Concat(Collation).Concat(BitConverter.GetBytes((ushort)8000))
                     .Concat(Encoding.Unicode.GetBytes(Convert.ToString(v, CultureInfo.InvariantCulture))).ToArray();
             }
@@ -497,7 +482,7 @@ namespace SqlServerStandIn
             w.Write(0);
         }
 
-        static int IntSize(string type) => type == "bigint" ? 8 : type == "int" ? 4 : type == "smallint" ? 2 : 1;
+        static int IntSize(string type) => type == "int" ? 4 : 2;
 
         /// <summary>
         /// Reads one parameter's TYPE_INFO and value as the value SQLite stores: integers, bit as
@@ -508,15 +493,7 @@ namespace SqlServerStandIn
             var type = r.ReadByte();
             switch (type)
             {
-                case 0x1F: return null;
-                case 0x30: return (long)r.ReadByte();
-                case 0x32: return (long)r.ReadByte();
-                case 0x34: return (long)r.ReadInt16();
-                case 0x38: return (long)r.ReadInt32();
-                case 0x7F: return r.ReadInt64();
-                case 0x3E: return r.ReadDouble();
-                case 0x3D: return DateText(r.ReadInt32(), r.ReadUInt32());
-                case 0x26: case 0x68: case 0x6D: case 0x6F:
+                case 0x26: case 0x68: case 0x6F:
                 {
                     r.ReadByte();
                     var length = r.ReadByte();
@@ -524,35 +501,15 @@ namespace SqlServerStandIn
                     {
                         case 0: return null;
                         case 0x68: return (long)(r.ReadByte() != 0 ? 1 : 0);
-                        case 0x6D: return length == 4 ? r.ReadSingle() : r.ReadDouble();
-                        case 0x6F: return length == 4 ? DateText(r.ReadUInt16(), r.ReadUInt16() * 18000u) : DateText(r.ReadInt32(), r.ReadUInt32());
-                        default: return length == 1 ? r.ReadByte() : length == 2 ? r.ReadInt16() : length == 4 ? r.ReadInt32() : r.ReadInt64();
+                        case 0x6F: return DateText(r.ReadInt32(), r.ReadUInt32());
+                        default: return length == 2 ? r.ReadInt16() : r.ReadInt32();
                     }
                 }
 
-                case 0x6A: case 0x6C:
-                {
-                    r.ReadByte();
-                    r.ReadByte();
-                    var scale = r.ReadByte();
-                    var length = r.ReadByte();
-                    if (length == 0) return null;
-                    var sign = r.ReadByte() == 1 ? 1 : -1;
-                    var n = new BigInteger(r.ReadBytes(length - 1).Concat(new byte[] { 0 }).ToArray());
-                    return sign * (double)n / Math.Pow(10, scale);
-                }
-
-                case 0x24:
-                {
-                    r.ReadByte();
-                    var length = r.ReadByte();
-                    return length == 0 ? null : new Guid(r.ReadBytes(16)).ToString();
-                }
-
-                case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD:
+                case 0xE7: case 0xA7: case 0xAD:
                 {
                     var max = r.ReadUInt16();
-                    var text = type != 0xA5 && type != 0xAD;
+                    var text = type != 0xAD;
                     if (text) r.ReadBytes(5);
                     byte[] data;
                     if (max == 0xFFFF)
@@ -566,18 +523,12 @@ namespace SqlServerStandIn
                     }
 
                     if (data == null || !text) return data;
-                    return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(data) : Encoding.Latin1.GetString(data);
+                    return type == 0xE7 ? Encoding.Unicode.GetString(data) : Encoding.Latin1.GetString(data);
                 }
 
                 case 0xF1:
                 {
-                    if (r.ReadByte() == 1)
-                    {
-                        r.ReadBytes(r.ReadByte() * 2);
-                        r.ReadBytes(r.ReadByte() * 2);
-                        r.ReadBytes(r.ReadUInt16() * 2);
-                    }
-
+                    r.ReadByte();       // schema present: the library sends none
                     var data = ReadPlp(r);
                     return data == null ? null : Encoding.Unicode.GetString(data).TrimStart('\uFEFF');
                 }

@@ -8,16 +8,10 @@ namespace Acquire.Library.Integration
         /// <summary>
         /// Initialises an instance of this type.
         /// </summary>
-        /// <param name="compoundObject">The row the value belongs to.</param>
+        /// <param name="compoundObject">The row the value belongs to; not kept, as nothing reads it back.</param>
         public ImportCompoundObjectValue(ImportCompoundObject compoundObject)
         {
-            CompoundObject = compoundObject;
         }
-
-        /// <summary>
-        /// Gets the row the value belongs to.
-        /// </summary>
-        public ImportCompoundObject CompoundObject { get; }
 
         /// <summary>
         /// Gets or sets the value as read from the source.

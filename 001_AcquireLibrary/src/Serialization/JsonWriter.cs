@@ -34,8 +34,6 @@ namespace Acquire.Library.Serialization
             this.jsonWriter = new JsonTextWriter(new StringWriter(this.stringBuilder, CultureInfo.InvariantCulture));
         }
 
-        public override SerializationFormat OutputFormat => SerializationFormat.Json;
-
         public override void WriteObject(IXmlObject xmlObject)
         {
             if (xmlObject == null)

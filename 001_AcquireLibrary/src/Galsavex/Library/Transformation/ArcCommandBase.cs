@@ -1,17 +1,13 @@
 namespace Galsavex.Library.Transformation
 {
 	/// <summary>
-	/// Base of the ArcGIS commands: holds the tool executable and the settings it is run with.
+	/// Base of the ArcGIS commands. It is given the tool executable and the settings it is run
+	/// with, and keeps neither, as nothing reads them back.
 	/// </summary>
 	public abstract class ArcCommandBase
 	{
-		private readonly string executable;
-		private readonly IProjArguments settings;
-
 		protected ArcCommandBase (string executable, IProjArguments settings)
 		{
-			this.executable = executable;
-			this.settings = settings;
 		}
 	}
 }
