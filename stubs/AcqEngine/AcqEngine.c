@@ -9,7 +9,8 @@
  *  - it reads holes from a plain data file that the connection names (SERVER=<file> in a
  *    connection string, or the file itself as the ODBC name);
  *  - it applies the simple parts of a selection: the fields of each page, a filter on fields
- *    ("FIELD=A,B;FIELD>1"), the include and exclude boxes, and "changed since" times;
+ *    ("FIELD=A,B;FIELD>1"), a geophysics page's run and priority, the include and exclude boxes,
+ *    and "changed since" times;
  *  - it returns the results in the structures Acquire.Direct marshals.
  * Point sample modes read the same holes as drillhole modes; both aggregate calls group the
  * selected holes by project.
@@ -921,11 +922,22 @@ static AcqGeoData *intervals(Handle *h, Arena *a, const Collars *c, int crow, co
     Table *t = table(h, setting(h, key));
     snprintf(key, sizeof key, "%s.%d.filter", pre, page);
     const char *filter = setting(h, key);
+    /* Only geophysics pages carry the run and priority choices. */
+    snprintf(key, sizeof key, "%s.%d.runonly", pre, page);
+    int runOnly = isetting(h, key);
+    snprintf(key, sizeof key, "%s.%d.run", pre, page);
+    double run = number(setting(h, key));
+    snprintf(key, sizeof key, "%s.%d.priorityonly", pre, page);
+    int priorityOnly = isetting(h, key);
+    snprintf(key, sizeof key, "%s.%d.priority", pre, page);
+    double priority = number(setting(h, key));
     AcqGeoData *g = aalloc(a, sizeof *g);
     g->pIntervals = aalloc(a, ((t ? t->nrows : 0) + 1) * sizeof(void *));
     const char *hole = cell(c->t, crow, c->hole), *project = cell(c->t, crow, c->project);
     for (int r = 0; t && nf >= 4 && ne >= 6 && r < t->nrows; r++) {
         if (!same_hole(t, r, f, hole, project) || !filter_passes(t, r, filter)) continue;
+        if (runOnly && number(cell(t, r, column(t, e[4]))) != run) continue;
+        if (priorityOnly && number(cell(t, r, column(t, e[3]))) != priority) continue;
         AcqGeoInterval *gi = aalloc(a, sizeof *gi);
         interval(h, a, c, crow, &gi->Interval, number(cell(t, r, column(t, f[2]))), number(cell(t, r, column(t, f[3]))),
                  t, r, items, nitems, f);
@@ -1277,6 +1289,7 @@ AcqGeophysParam *AcqHGetGeophysicsOptions(Handle *h)
     return give(&a, g);
 }
 
+void AcqHSetGeophysicsOptions(Handle *h, AcqGeophysParam *g) { put(&h->set, "", &GEOPHYS, g); }
 void AcqHDeleteGeophysicsOptions(Handle *h, void *p) { take(p); }
 void AcqHSetUseCachedData(Handle *h, int use) { dset(&h->set, "usecache", use ? "1" : "0"); }
 int AcqHGetUseCachedData(Handle *h) { return isetting(h, "usecache"); }

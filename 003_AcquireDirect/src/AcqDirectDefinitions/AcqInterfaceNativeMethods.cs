@@ -119,6 +119,9 @@ namespace Acquire.Direct.AcqDirectDefinitions
         internal static extern IntPtr AcqHGetGeophysicsOptions(IntPtr handle);
 
         [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
+        internal static extern void AcqHSetGeophysicsOptions(IntPtr handle, IntPtr geophysics);
+
+        [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
         internal static extern void AcqHDeleteGeophysicsOptions(IntPtr handle, IntPtr geophysics);
 
         [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]

@@ -44,7 +44,7 @@ namespace Acquire.Direct.Settings
             CombineIntervals = acqData.CombineIntervals != 0;
         }
 
-        public void GetData(IAcqBase data)
+        void ISelectionBase.GetData(IAcqBase data)
         {
             AcqGeophysSelection geophysics = data as AcqGeophysSelection;
             if (geophysics != null)

@@ -60,9 +60,7 @@ namespace Acquire.Direct.Settings
         internal void GetData(AcqGeophysStream acqData)
         {
             acqData.pName = Name;
-            // Only the selection count is set here; the selection pointer itself is not assigned
-            // in this method.
-            MarshalAcquireData.MarshalArray<GeophysicsSettings, AcqGeophysSelection>(pages, out acqData.NumSelections);
+            acqData.pSel = MarshalAcquireData.MarshalArray<GeophysicsSettings, AcqGeophysSelection>(pages, out acqData.NumSelections);
         }
         #endregion
 

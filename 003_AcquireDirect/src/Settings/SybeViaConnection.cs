@@ -585,6 +585,12 @@ namespace Acquire.Direct.Settings
                 }
             }
 
+            // Streams are read only while geophysics is enabled; an empty list, read without it,
+            // would clear the engine's streams.
+            if (selection.Geophysics.Any())
+                AcqInterfaceNativeMethods.AcqHSetGeophysicsOptions(sybeViaHandle,
+                    MarshalAcquireData.AllocatePointerToStructure(selection.AcqDirectGeophysicsParams));
+
             if (GeometryGridDefinition != null && !String.IsNullOrEmpty(GeometryGridDefinition.Datum))
             {
                 AcqInterfaceNativeMethods.AcqHApplyLimitGeometryCoordinateSystem(sybeViaHandle,

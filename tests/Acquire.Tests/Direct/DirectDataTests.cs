@@ -155,5 +155,33 @@ namespace Acquire.Tests.Direct
                 Assert.Equal(1.0, reading.Run);
             }
         }
+
+        [Fact]
+        public void GeophysicsSelectionReachesTheEngine()
+        {
+            string file = DirectData.TempFile();
+            System.IO.File.WriteAllText(file, "[COLLAR]\nHOLEID|PROJECT|EAST|NORTH|RL|DEPTH\nG1|P|0|0|0|10\n" +
+                "[GEOPHYSICS DENSITY]\nHOLEID|PROJECT|FROM|TO|DEPTH|STEP|RUN|PRIORITY|DENS|SUSC\n" +
+                "G1|P|0|1|0.5|1|1|2|2.6|0.1\nG1|P|0|1|0.5|1|2|1|2.7|0.2\nG1|P|1|2|1.5|1|2|2|2.8|0.3\n");
+            using (ISybeViaConnection connection = SybeViaFactory.CreateSybeVia().CreateConnection(OperationMode.Drillholes, "SERVER=" + file))
+            {
+                connection.IsGeophysicsEnabled = true;
+                IGeophysicsSettings page = connection.Options.Geophysics.Single().Pages.Single();
+                page.Fields.Remove(page.Fields.First(f => f.Name == "SUSC"));
+                page.SelectOnlyRun = page.SelectOnlyPriority = true;
+                page.RequiredRun = 2;
+                page.RequiredPriority = 2;
+                connection.ApplySelectionOptions();
+
+                Assert.True(connection.GetDataFromAcquire());
+                IGeophysicInterval reading = connection.GetData(0).Geophysics.Single().Pages.Single().Intervals.Single();
+                Assert.Equal(1.5, reading.Depth);
+                Assert.DoesNotContain(reading.Details, d => d.Name == "SUSC");
+                connection.FullParametersData = connection.FullParametersData;
+                page = connection.Options.Geophysics.Single().Pages.Single();
+                Assert.True(page.SelectOnlyRun && page.SelectOnlyPriority);
+                Assert.Equal(new double?[] { 2, 2 }, new double?[] { page.RequiredRun, page.RequiredPriority });
+            }
+        }
     }
 }
