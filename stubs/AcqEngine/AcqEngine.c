@@ -8,9 +8,8 @@
  *    its parameter blocks and files;
  *  - it reads holes from a plain data file that the connection names (SERVER=<file> in a
  *    connection string, or the file itself as the ODBC name);
- *  - it applies the simple parts of a selection: the fields of each page, a filter on fields
- *    ("FIELD=A,B;FIELD>1"), a geophysics page's run and priority, the include and exclude boxes,
- *    and "changed since" times;
+ *  - it applies the simple parts of a selection: the fields of each page, a geophysics page's
+ *    run and priority, the include and exclude boxes, and "changed since" times;
  *  - it returns the results in the structures Acquire.Direct marshals.
  * Point sample modes read the same holes as drillhole modes; both aggregate calls group the
  * selected holes by project.
@@ -483,16 +482,14 @@ typedef struct {
 
 typedef struct {
     Dict set;
-    int mode, geophysics, multiAssay, cache, cached, hideConnection, forceConnection, forceGrid, forceEsriGrid, defaults;
+    int mode, geophysics, cache, cached, defaults;
     int modifiedSince, *holes, nholes;
-    char *source, *errorFile, *outputPath;
+    char *source, *errorFile;
     Arena data;
     Table *tables;
     int ntables;
     char error[256], gridText[512];
 } Handle;
-
-static char dllsFolder[512];
 
 /* Defaults of a new selection; the pages themselves come from the data file. */
 static const char DEFAULTS[] = PARAMS_HEADER
@@ -740,47 +737,6 @@ static void add_pages(Handle *h)
 
 /* ---- Selection ---- */
 
-static int compare(const char *a, const char *b)
-{
-    double x = number(a), y = number(b);
-    if (x != MISSING && y != MISSING) return x < y ? -1 : x > y;
-    return strcmp(a ? a : "", b ? b : "");
-}
-
-/* A filter is text such as "PROJECT=P1;HOLEID=DH1,DH3;DEPTH>=100"; '=' takes a list. */
-static int filter_passes(const Table *t, int row, const char *hex)
-{
-    size_t n = strlen(hex) / 2;
-    char *text = calloc(1, n + 1);
-    for (size_t i = 0; i < n; i++) sscanf(hex + 2 * i, "%2hhx", (unsigned char *)&text[i]);
-    int pass = 1;
-    for (char *cond = strtok(text, ";"); pass && cond; cond = strtok(NULL, ";")) {
-        size_t at = strcspn(cond, "<>=!");
-        if (!cond[at]) continue;
-        char op[3] = { cond[at], 0, 0 };
-        if (cond[at + 1] == '=' || cond[at + 1] == '>') op[1] = cond[at + 1];
-        char *value = cond + at + strlen(op);
-        cond[at] = 0;
-        const char *v = cell(t, row, column(t, cond));
-        if (!v) {
-            pass = 0;
-        } else if (strcmp(op, "=") == 0) {
-            pass = 0;
-            for (char *item = value, *next; item && !pass; item = next) {
-                next = strchr(item, ',');
-                if (next) *next++ = 0;
-                pass = compare(v, item) == 0;
-            }
-        } else {
-            int c = compare(v, value);
-            pass = strcmp(op, "<") == 0 ? c < 0 : strcmp(op, ">") == 0 ? c > 0 : strcmp(op, "<=") == 0 ? c <= 0
-                 : strcmp(op, ">=") == 0 ? c >= 0 : c != 0;
-        }
-    }
-    free(text);
-    return pass;
-}
-
 static int inside(Handle *h, const char *pre, double x, double y, double z)
 {
     char key[128];
@@ -829,7 +785,6 @@ static int query(Handle *h, int since)
     int updated = column(c.t, "UPDATED");
     for (int r = 0; r < c.t->nrows; r++) {
         double x = number(cell(c.t, r, c.east)), y = number(cell(c.t, r, c.north)), z = number(cell(c.t, r, c.rl));
-        if (!filter_passes(c.t, r, setting(h, "collar.filter"))) continue;
         if (isetting(h, "include") && !inside(h, "include", x, y, z)) continue;
         if (isetting(h, "exclude") && inside(h, "exclude", x, y, z)) continue;
         if (isetting(h, "spatial.range.include") && !inside(h, "spatial.range.include", x, y, z)) continue;
@@ -920,8 +875,6 @@ static AcqGeoData *intervals(Handle *h, Arena *a, const Collars *c, int crow, co
     char **items = list(h, a, key, &nitems);
     snprintf(key, sizeof key, "%s.%d.form", pre, page);
     Table *t = table(h, setting(h, key));
-    snprintf(key, sizeof key, "%s.%d.filter", pre, page);
-    const char *filter = setting(h, key);
     /* Only geophysics pages carry the run and priority choices. */
     snprintf(key, sizeof key, "%s.%d.runonly", pre, page);
     int runOnly = isetting(h, key);
@@ -935,7 +888,7 @@ static AcqGeoData *intervals(Handle *h, Arena *a, const Collars *c, int crow, co
     g->pIntervals = aalloc(a, ((t ? t->nrows : 0) + 1) * sizeof(void *));
     const char *hole = cell(c->t, crow, c->hole), *project = cell(c->t, crow, c->project);
     for (int r = 0; t && nf >= 4 && ne >= 6 && r < t->nrows; r++) {
-        if (!same_hole(t, r, f, hole, project) || !filter_passes(t, r, filter)) continue;
+        if (!same_hole(t, r, f, hole, project)) continue;
         if (runOnly && number(cell(t, r, column(t, e[4]))) != run) continue;
         if (priorityOnly && number(cell(t, r, column(t, e[3]))) != priority) continue;
         AcqGeoInterval *gi = aalloc(a, sizeof *gi);
@@ -1002,12 +955,11 @@ static AcquireObject *hole_data(Handle *h, int index)
     for (unsigned p = 0; p < o->NumAssayStreams; p++) {
         AcqAssays *stream = o->pAssayStreams[p] = aalloc(&a, sizeof *stream);
         Table *t = table(h, ssetf(h, "assay.%d.form", (int)p, 0));
-        const char *filter = ssetf(h, "assay.%d.filter", (int)p, 0);
         snprintf(key, sizeof key, "assay.%u.items", p);
         items = list(h, &a, key, &nitems);
         AcqSampleData **samples = stream->pInfo = aalloc(&a, ((t ? t->nrows : 0) + 1) * sizeof(void *));
         for (int r = 0; t && n >= 5 && r < t->nrows; r++) {
-            if (!same_hole(t, r, f, hole, project) || !filter_passes(t, r, filter)) continue;
+            if (!same_hole(t, r, f, hole, project)) continue;
             AcqSampleData *sample = samples[stream->Count++] = aalloc(&a, sizeof *sample);
             sample->SampleID = astr(&a, cell(t, r, column(t, f[2])));
             interval(h, &a, &c, crow, &sample->Interval, number(cell(t, r, column(t, f[3]))),
@@ -1103,7 +1055,7 @@ static void function_fields(Handle *h, const char *key, AcqHStringArray *out)
 
 /* ---- Exported functions ---- */
 
-void AcqHSetDllsFolder(const char *path) { snprintf(dllsFolder, sizeof dllsFolder, "%s", path ? path : ""); }
+void AcqHSetDllsFolder(const char *path) { }
 
 void *AcqHCreate(void)
 {
@@ -1121,7 +1073,6 @@ void AcqHDestroy(Handle *h)
     free(h->holes);
     free(h->source);
     free(h->errorFile);
-    free(h->outputPath);
     free(h);
 }
 
@@ -1135,10 +1086,10 @@ void AcqHSetOperationMode(Handle *h, int mode)
 
 int AcqHGetOperationMode(Handle *h) { return h->mode; }
 void AcqHSetOperationModeFromSelection(Handle *h) { h->mode = isetting(h, "mode"); }
-void AcqHHideConnectionPage(Handle *h, int hide) { h->hideConnection = hide; }
-void AcqHForceShowConnectionPage(Handle *h, int force) { h->forceConnection = force; }
+void AcqHHideConnectionPage(Handle *h, int hide) { }
+void AcqHForceShowConnectionPage(Handle *h, int force) { }
 void AcqHEnableGeophysics(Handle *h, int enable) { h->geophysics = enable; }
-void AcqHEnableMultiAssay(Handle *h, int enable) { h->multiAssay = enable; }
+void AcqHEnableMultiAssay(Handle *h, int enable) { }
 void AcqHSetConnectionTrusted(Handle *h, int trusted) { dset(&h->set, "trusted", trusted ? "1" : "0"); }
 int AcqHIsTrustedConnection(Handle *h) { return isetting(h, "trusted"); }
 
@@ -1272,14 +1223,7 @@ AcqSpatialSettings *AcqHGetSpatialOptions(Handle *h)
 void AcqHSetSpatialOptions(Handle *h, AcqSpatialSettings *s) { put(&h->set, "spatial.", &SPATIAL, s); }
 void AcqHDeleteSpatialOptions(Handle *h, void *p) { take(p); }
 
-void AcqHSetLimitPolygon(Handle *h, int count, AcqXCoordType **points)
-{
-    char *v = calloc((size_t)count + 1, 80);
-    for (int i = 0; i < count; i++)
-        sprintf(v + strlen(v), "%s%.17g,%.17g,%.17g", i ? ";" : "", points[i]->X, points[i]->Y, points[i]->Z);
-    dset(&h->set, "spatial.polygon", v);
-    free(v);
-}
+void AcqHSetLimitPolygon(Handle *h, int count, AcqXCoordType **points) { }
 
 AcqGeophysParam *AcqHGetGeophysicsOptions(Handle *h)
 {
@@ -1436,8 +1380,8 @@ int AcqHGetGridEPSGCode(Handle *h, const char *grid)
     return p ? atoi(p + 5) : 0;
 }
 
-void AcqHForceDestinationGridSelection(Handle *h, int force) { h->forceGrid = force; }
-void AcqHForceEsriDestinationGridSelection(Handle *h, int force) { h->forceEsriGrid = force; }
+void AcqHForceDestinationGridSelection(Handle *h, int force) { }
+void AcqHForceEsriDestinationGridSelection(Handle *h, int force) { }
 void AcqHCacheData(Handle *h, int cache) { h->cache = cache; }
 
 /* There is no wizard: an interactive selection accepts the current settings once the data
@@ -1654,8 +1598,4 @@ void AcqHSetErrorFileName(Handle *h, const char *file)
     h->errorFile = file && *file ? strdup(file) : NULL;
 }
 
-void AcqHSetOutputPath(Handle *h, const char *path)
-{
-    free(h->outputPath);
-    h->outputPath = strdup(path ? path : "");
-}
+void AcqHSetOutputPath(Handle *h, const char *path) { }

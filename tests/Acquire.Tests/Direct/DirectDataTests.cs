@@ -39,18 +39,12 @@ namespace Acquire.Tests.Direct
             using (ISybeViaConnection connection = DirectData.Open())
             {
                 connection.Connect();
-                ((PageSettings)connection.Options.Collar).Filter = System.Text.Encoding.ASCII.GetBytes("PROJECT=SOUTH;DEPTH>100");
                 connection.Options.Assay.Fields.Remove(connection.Options.Assay.Fields.First(f => f.Name == "LAB"));
-                connection.ApplySelectionOptions();
-                Assert.True(connection.GetDataFromAcquire());
-                Assert.Equal("DH003", connection.GetData(0).Collar.ID.Name);
-                Assert.Equal(1, connection.CountAvailable);
-                Assert.DoesNotContain(connection.GetData(0).Samples.Single().Details, d => d.Name == "LAB");
-
-                ((PageSettings)connection.Options.Collar).Filter = new byte[0];
                 connection.Options.SpatialSelection.CoordinateRange.UseIncludeCoordinates = true;
                 connection.Options.SpatialSelection.CoordinateRange.MinimumInclude = SybeViaFactory.CreateCoordinate(2050, 0, 0);
+                connection.ApplySelectionOptions();
                 Assert.True(connection.GetDataFromAcquire());
+                Assert.DoesNotContain(connection.GetData(0).Samples.Single().Details, d => d.Name == "LAB");
                 Assert.Equal("DH004", connection.GetData(0).Collar.ID.Name);
                 Assert.Equal(1, connection.CountAvailable);
             }
