@@ -35,11 +35,7 @@ namespace Acquire.Tests.Reflex
             {
                 hub.Start();
                 var db = new DatabaseAccess(database.ConnectionString);
-                var settings = new DatabaseSettings(db);
-                settings.SetSetting(new Setting("Reflex", "ApiUrl"), $"http://127.0.0.1:{port}/api/data");
-                settings.SetSetting(new Setting("Reflex", "ApiSubscriptionKey"), Encode("subscription-key"));
-                settings.SetSetting(new Setting("Reflex", "IntegrationKey"), "integration-key");
-                settings.Save();
+                SaveSettings(db, port, "subscription-key");
 
                 var reflex = new ReflexIntegration();
                 reflex.SaveLatestData(db);
@@ -58,14 +54,19 @@ namespace Acquire.Tests.Reflex
         }
 
         /// <summary>
-        /// The subscription key as the settings hold it: encoded, in an XmlSerializer byte[] document.
+        /// Points the Reflex settings at the hub on the port, with the subscription key as the settings
+        /// hold it: encoded, in an XmlSerializer byte[] document.
         /// </summary>
-        internal static string Encode(string key)
+        internal static void SaveSettings(DatabaseAccess db, int port, string subscriptionKey)
         {
             using (var writer = new StringWriter())
             {
-                new XmlSerializer(typeof(byte[])).Serialize(writer, FileObfuscation.SimpleEncode(key));
-                return writer.ToString();
+                new XmlSerializer(typeof(byte[])).Serialize(writer, FileObfuscation.SimpleEncode(subscriptionKey));
+                var settings = new DatabaseSettings(db);
+                settings.SetSetting(new Setting("Reflex", "ApiUrl"), $"http://127.0.0.1:{port}/api/data");
+                settings.SetSetting(new Setting("Reflex", "ApiSubscriptionKey"), writer.ToString());
+                settings.SetSetting(new Setting("Reflex", "IntegrationKey"), "integration-key");
+                settings.Save();
             }
         }
 
@@ -135,11 +136,7 @@ namespace Acquire.Tests.Reflex
             using (var hub = new Hub(port, "[]", "integration-key", "subscription-key"))
             {
                 hub.Start();
-                var settings = new DatabaseSettings(db);
-                settings.SetSetting(new Setting("Reflex", "ApiUrl"), $"http://127.0.0.1:{port}/api/data");
-                settings.SetSetting(new Setting("Reflex", "ApiSubscriptionKey"), ReflexFetchTests.Encode("wrong-key"));
-                settings.SetSetting(new Setting("Reflex", "IntegrationKey"), "integration-key");
-                settings.Save();
+                ReflexFetchTests.SaveSettings(db, port, "wrong-key");
                 var failed = Assert.Throws<Exception>(() => reflex.SaveLatestData(db));
 
                 var logs = reflex.GetLogs(db).ToList();
