@@ -173,7 +173,8 @@ namespace Acquire.Service
             var started = new List<Task>();
             lock (Schedules)
             {
-                foreach (var schedule in Schedules.Where(s => !Running.Contains(s)))
+                // A job or cache group whose schedule is missing from the database has none.
+                foreach (var schedule in Schedules.Where(s => s != null && !Running.Contains(s)))
                 {
                     var range = schedule.GetNextStartRangeFrom(lastPass);
                     if (range == null || range.Start > now || !schedule.CanBeRunning(now))

@@ -49,7 +49,9 @@ namespace Acquire.Reflex
                 // starts at request time rather than at completion.
                 var lastSuccessDate = DateTime.UtcNow.ToString("u", CultureInfo.InvariantCulture);
 
-                var responseStream = request.GetResponse().GetResponseStream();
+                // The response is disposed when the try block ends, releasing its connection.
+                using var latestResponse = request.GetResponse();
+                var responseStream = latestResponse.GetResponseStream();
                 if (responseStream == null)
                 {
                     var invariant = FormattableString.Invariant($"No response when getting latest Reflex data from API.");
@@ -123,6 +125,8 @@ namespace Acquire.Reflex
                         errorContent = reader.ReadToEnd();
                     }
                 }
+
+                error.Response?.Dispose();
 
                 var errorMessage = $"A request to reflex has failed with status code {error.Status} and message '{errorContent}'. Exception: '{error.Message}'";
                 AddLogEntry(dataAccessContext, errorMessage, XmlExtensions.CreateExceptionXml(error, "Exception").ToString());

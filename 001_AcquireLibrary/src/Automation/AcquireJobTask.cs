@@ -255,13 +255,11 @@ namespace Acquire.Library.Automation
                     using (var regKeyAcquireInstall = hklm.OpenSubKey(AcquireRegistryPath, false))
                     {
                         var path = (string)regKeyAcquireInstall?.GetValue(string.Empty);
-                        if (path != null)
+                        if (path != null && path.IndexOf(subPath, StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             // Cuts the open command just after the last "bin\acQuire.exe",
-                            // dropping any leading text through to the arguments. If the text is
-                            // absent, LastIndexOf gives -1 and the length becomes 14, a truncated
-                            // path that File.Exists rejects.
-                            path = path.Substring(0, subPath.Length + path.LastIndexOf(subPath, StringComparison.OrdinalIgnoreCase));
+                            // dropping the arguments and the quote that usually opens the path.
+                            path = path.Substring(0, subPath.Length + path.LastIndexOf(subPath, StringComparison.OrdinalIgnoreCase)).TrimStart('"');
 
                             if (File.Exists(path))
                             {

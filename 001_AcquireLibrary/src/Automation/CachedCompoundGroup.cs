@@ -146,8 +146,10 @@ namespace Acquire.Library.Automation
             set
             {
                 this.schedule = value;
-                // Assigning a schedule hooks it to run this group's caching. A null value throws.
-                this.schedule.StartAction = this.CacheGroupData;
+                // Assigning a schedule hooks it to run this group's caching. A group whose
+                // schedule is missing keeps a null one.
+                if (this.schedule != null)
+                    this.schedule.StartAction = this.CacheGroupData;
             }
         }
 

@@ -33,6 +33,8 @@ namespace Acquire.Library.Automation {
 
         public ICachedCompoundGroup Load(int id) {
             List<Dictionary<string, object>> schedulesData = this.dataAccessProvider.LoadSchedules(null);
+            // Cleared so the groups get only the schedules stored now.
+            this.schedules.Clear();
 
             foreach(Dictionary<string, object> data in schedulesData) {
                 // A schedule that fails to construct is logged and skipped, so the remaining
@@ -61,6 +63,7 @@ namespace Acquire.Library.Automation {
             List<Dictionary<string, object>> schedulesData = this.dataAccessProvider.LoadSchedules(null);
             // A fresh list on each call keeps groups from an earlier call out of the result.
             this.cachedGroups = new List<ICachedCompoundGroup>();
+            this.schedules.Clear();
 
             foreach(Dictionary<string, object> data in schedulesData) {
                 try {

@@ -238,7 +238,10 @@ namespace Acquire.Library.Automation
                     if (jobRun != null)
                     {
                         jobRun.TimeFinished = LastSuccessfulTime;
-                        jobRun.Status = Status.Succeeded;
+                        // A task that failed without StopOnError, or a run cancelled from outside
+                        // while its last task finished, keeps that status.
+                        if (jobRun.Status == Status.Running)
+                            jobRun.Status = Status.Succeeded;
                         jobRun.Save();
                     }
                 }
@@ -372,7 +375,7 @@ namespace Acquire.Library.Automation
                         return false;
 
                     // A failure with StopOnError off leaves the job Failed, but later tasks still
-                    // run; Execute then overwrites the job status with Succeeded.
+                    // run; Execute keeps the Failed status.
                     if (ex is OperationCanceledException)
                     {
                         jobRun.Status = Job.Status.Cancelled;

@@ -55,6 +55,9 @@ namespace Acquire.Library.Automation
         /// <returns>The enumeration of jobs</returns>
         public IEnumerable<IJob> Load()
         {
+            // Cleared first so a second call returns each job once, with the schedules stored now.
+            this.schedules.Clear();
+            this.jobs.Clear();
             foreach (var sched in this.dataAccessProvider.LoadSchedules(null))
             {
                 try

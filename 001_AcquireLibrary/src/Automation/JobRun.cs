@@ -311,6 +311,9 @@ namespace Acquire.Library.Automation
                                 taskRun.Warnings.Add("Job did not finish. Job was aborted during task execution.");
                             }
                         }
+                        // Saved first, since EndRun reloads the run from the database before
+                        // logging it.
+                        list.Save();
                         list.EndRun();
                     }
                 }
@@ -319,6 +322,8 @@ namespace Acquire.Library.Automation
                 // state that is persisted.
                 this.RunDetails = this.ToXml();
                 dataProvider.Save(this);
+                // The new row's id makes this instance the active run that Save and EndRun act on.
+                this.JobRunId = LoadActiveRun(JobId, dataProvider)?.JobRunId;
                 this.Refresh();
             }
             catch (Exception e)

@@ -600,6 +600,10 @@ namespace Acquire.Library.Automation {
 			DateTime? hardEndOfNextRunTime = null;
 			if (Duration != null)
 				hardEndOfNextRunTime = nextRunStartTime + Duration.Value;
+			// As for EveryNDays, a schedule with no duration may start until a minute before the
+			// next day's start.
+			if (!hardEndOfNextRunTime.HasValue)
+				hardEndOfNextRunTime = nextRunStartTime.AddDays(1).AddMinutes(-1);
 			// Stop if we have to look more than a week and a day into the future, or if there is a hard end time and we have reached it
 			while (nextRunStartTime <= DateTime.Today.AddDays(8) && (hardEndTime == null || nextRunStartTime < hardEndTime.Value)) {
 				if (Interval.DaysOfWeek.Contains(nextRunStartTime.DayOfWeek)) {
@@ -631,7 +635,10 @@ namespace Acquire.Library.Automation {
 			var initialRunTime = new DateTime(now.Year, now.Month, 1).Add(StartTime);
 			initialRunTime = initialRunTime.AddMonths(-1);
 			var nextRunStartTime = initialRunTime;
-			var nextRunEndTime = Duration == null ? null : (DateTime?) initialRunTime + Duration.GetValueOrDefault();
+			// As for EveryNDays, a schedule with no duration may start until a minute before the
+			// next day's start.
+			var window = Duration ?? OneDay.Add(TimeSpan.FromMinutes(-1));
+			var nextRunEndTime = (DateTime?) initialRunTime + window;
 			var hardEndTime = GetHardEndTime();
 			var subDayInterval = GetSubDayInterval();
 			var cal = new GregorianCalendar();
@@ -644,7 +651,7 @@ namespace Acquire.Library.Automation {
 					if (nextRunStartTime.Day != dayOfMonth) {
 						var newRunTime = new DateTime(nextRunStartTime.Year, nextRunStartTime.Month, dayOfMonth);
 						nextRunStartTime = newRunTime.Add(StartTime);
-						nextRunEndTime = Duration == null ? null : (DateTime?) nextRunStartTime + Duration.GetValueOrDefault();
+						nextRunEndTime = nextRunStartTime + window;
 					}
 					var nextRun = nextRunStartTime;
 					while (nextRun < nextRunEndTime) {
@@ -657,7 +664,9 @@ namespace Acquire.Library.Automation {
 					}
 				}
 				nextRunStartTime = nextRunStartTime.AddMonths(1);
-				nextRunEndTime = nextRunEndTime?.AddMonths(1);
+				// Taken from the new start: AddMonths clamps the two dates to different month ends
+				// when the window crosses midnight.
+				nextRunEndTime = nextRunStartTime + window;
 			}
 			return null;
 		}
@@ -715,10 +724,10 @@ namespace Acquire.Library.Automation {
 						if (Interval.RelativeInterval.HasFlag(desiredWeekFlag) ||
 						    Interval.RelativeInterval.HasFlag(RelativeIntervals.Last) && lastWeekInMonth) {
 							var possibleDateTime = dayToCheck.AddHours(StartTime.Hours).AddMinutes(StartTime.Minutes);
-							var possibleEndTime = Duration == null ? (DateTime?) null : possibleDateTime + Duration.GetValueOrDefault();
+							// As for EveryNDays, a schedule with no duration may start until a
+							// minute before the next day's start.
+							var possibleEndTime = possibleDateTime + (Duration ?? OneDay.Add(TimeSpan.FromMinutes(-1)));
 							var nextRunDate = possibleDateTime;
-							// With no duration the end is null, so this loop does not run and
-							// nothing is returned for the candidate.
 							while (nextRunDate < possibleEndTime) {
 								if (now < nextRunDate)
 									return new DateTimeRange(nextRunDate, possibleEndTime);

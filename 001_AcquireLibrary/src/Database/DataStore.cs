@@ -128,13 +128,13 @@ namespace Acquire.Library.Database
             try
             {
                 // Returns null when the hive has no ODBC.INI key, which is what the type test
-                // below guards against.
-                var odbcKeyPath = registryKey.OpenSubKey(@"Software\ODBC\ODBC.INI");
+                // below guards against. Each key opened here is closed when its block ends.
+                using var odbcKeyPath = registryKey.OpenSubKey(@"Software\ODBC\ODBC.INI");
 
                 // .net 4.5 or native don't exist in the wow64 hive and so return null
                 if (odbcKeyPath is RegistryKey)
                 {
-                    var sources = odbcKeyPath.OpenSubKey("ODBC Data Sources");
+                    using var sources = odbcKeyPath.OpenSubKey("ODBC Data Sources");
 
                     if (sources is RegistryKey)
                     {
@@ -143,7 +143,7 @@ namespace Acquire.Library.Database
                         // subkey is skipped.
                         foreach (var valueName in sources.GetValueNames())
                         {
-                            var registryKeyPath = odbcKeyPath.OpenSubKey(valueName);
+                            using var registryKeyPath = odbcKeyPath.OpenSubKey(valueName);
                             if (registryKeyPath == null)
                             {
                                 continue;
@@ -245,6 +245,7 @@ namespace Acquire.Library.Database
                         Description = description,
                         ConnectionString = sqlConnectionStringBuilder.ConnectionString,
                         Location = server,
+                        Database = database,
                         StoreIdentifier = storeIdentifier
                     };
 

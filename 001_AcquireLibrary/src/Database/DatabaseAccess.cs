@@ -338,6 +338,8 @@ namespace Acquire.Library.Database
                                 if (singPos >= 0)
                                 {
                                     var endPos = lowerCase.IndexOf(';', singPos + 7);
+                                    // The last key may have no semicolon after it.
+                                    endPos = endPos < 0 ? lowerCase.Length : endPos;
                                     dataStore.Location = dataStore.ConnectionString.Substring(singPos + 7, endPos - singPos - 7);
                                 }
 
@@ -346,6 +348,7 @@ namespace Acquire.Library.Database
                                     if (singPos >= 0)
                                     {
                                         var endPos = lowerCase.IndexOf(';', singPos + 9);
+                                        endPos = endPos < 0 ? lowerCase.Length : endPos;
                                         dataStore.Database = dataStore.ConnectionString.Substring(singPos + 9, endPos - singPos - 9);
                                     }
                                 }
@@ -579,19 +582,22 @@ namespace Acquire.Library.Database
             var dtto = to ?? DateTime.MinValue;
             var utcFrom = frm.ToUniversalTime();
             var utcTo = dtto.ToUniversalTime();
+            var bounds = new List<SqlParameter>();
             if (from.HasValue)
             {
                 // Both bounds are exclusive. Times are converted to UTC because log times are
                 // stored in UTC.
-                filter += " and [dbo].[AUTO_LOG].[LOGDATETIME] > '" + utcFrom.ToString(CultureInfo.InvariantCulture) + "'";
+                filter += " and [dbo].[AUTO_LOG].[LOGDATETIME] > @from";
+                bounds.Add(new SqlParameter("@from", SqlDbType.DateTime) {Value = utcFrom});
             }
 
             if (to.HasValue)
             {
-                filter += " and [dbo].[AUTO_LOG].[LOGDATETIME] < '" + utcTo.ToString(CultureInfo.InvariantCulture) + "'";
+                filter += " and [dbo].[AUTO_LOG].[LOGDATETIME] < @to";
+                bounds.Add(new SqlParameter("@to", SqlDbType.DateTime) {Value = utcTo});
             }
 
-            var ret = this.LoadValues("[dbo].[AUTO_JOBLOG]", names, "[dbo].[AUTO_LOG]", joinField, filter, "[dbo].[AUTO_LOG].[LOGDATETIME]");
+            var ret = this.LoadValues("[dbo].[AUTO_JOBLOG]", names, "[dbo].[AUTO_LOG]", joinField, filter, "[dbo].[AUTO_LOG].[LOGDATETIME]", true, bounds.ToArray());
             return ret;
         }
 
@@ -731,6 +737,8 @@ namespace Acquire.Library.Database
                 // A caller that passes a connection and transaction owns them. Otherwise this
                 // method opens and commits its own.
                 var c = conn ?? GetConnection();
+                // A connection opened here is closed, and its transaction rolled back, on any exit.
+                using var ownConnection = conn == null ? c : null;
                 var tr = trans ?? c.BeginTransaction();
 
                 var sql = "Delete from [dbo].[AUTO_JOBTASK] where [JOBID] = @jid";
@@ -753,13 +761,6 @@ namespace Acquire.Library.Database
 
                                 sql += task.Id;
                                 nTasks++;
-                            }
-
-                            // At most 255 ids go into the NOT IN list. Saved tasks beyond that are
-                            // deleted by the statement.
-                            if (nTasks >= 255)
-                            {
-                                break;
                             }
                         }
 
@@ -894,9 +895,8 @@ namespace Acquire.Library.Database
                     }
 
                     var cmd = new SqlCommand(sql, conn, trans);
-                    // The id parameter is added only for ids above 0, while the update branch is
-                    // taken for ids of 0 and up.
-                    if (job.Id != null && job.Id.Value > 0)
+                    // The id parameter goes with the update branch, taken for ids of 0 and up.
+                    if (job.Id != null && job.Id.Value >= 0)
                     {
                         cmd.Parameters.Add("@id", SqlDbType.Int).Value = job.Id.Value;
                     }
@@ -1158,9 +1158,10 @@ namespace Acquire.Library.Database
                         xml.AttachmentData = aBinary;
                         mail.Attachments.Add(xml);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        // Ignore errors.
+                        // The mail is still sent; the attachment that could not be read is logged.
+                        Log.DataAccess.Error(this.CreateLogEntry("DatabaseAccess", "Error loading mail attachment", null, ex));
                     }
                 }
 
@@ -1210,8 +1211,10 @@ namespace Acquire.Library.Database
                 LastError = string.Empty;
                 using (var conn = this.GetConnection())
                 {
+                    // The mail and its attachments are queued together or not at all.
+                    var tran = conn.BeginTransaction();
                     var sql = "Insert into [dbo].[AUTO_MAILQUEUE] ([MAILDATA]) values (@md); SELECT SCOPE_IDENTITY();";
-                    var cmd = new SqlCommand(sql, conn);
+                    var cmd = new SqlCommand(sql, conn, tran);
                     cmd.Parameters.Add("@md", SqlDbType.NVarChar).Value = str;
                     // The attachment rows are keyed by the identity of the new queue row.
                     var qid = ExecuteScalarGetId(cmd);
@@ -1220,7 +1223,7 @@ namespace Acquire.Library.Database
                         sql = "Insert into [dbo].[AUTO_MAILATTACHMENT] " +
                               "([MAILQUEUEID], [MAILATTACHMENTDATA], [MAILATTACHMENTBINARYDATA], [MAILATTACHMENTBINARYTYPE]) " +
                               "values (@id, @dt, @bd, @bt)";
-                        cmd = new SqlCommand(sql, conn);
+                        cmd = new SqlCommand(sql, conn, tran);
                         cmd.Parameters.Add("@id", SqlDbType.Int).Value = qid;
                         cmd.Parameters.Add("@dt", SqlDbType.NVarChar).Value = MailAttachmentModel.Serialize(att);
                         cmd.Parameters.Add("@bd", SqlDbType.Binary).Value = att.AttachmentData;
@@ -1228,6 +1231,7 @@ namespace Acquire.Library.Database
                         cmd.ExecuteNonQuery();
                     }
 
+                    tran.Commit();
                     conn.Close();
                 }
             }
@@ -1577,8 +1581,9 @@ namespace Acquire.Library.Database
 
         public void Save(ISchedule schedule, SqlConnection conn = null, SqlTransaction trans = null)
         {
-            // When no connection is passed, one is opened here.
+            // When no connection is passed, one is opened here and closed on any exit.
             var c = conn ?? GetConnection();
+            using var ownConnection = conn == null ? c : null;
             var sql = string.Empty;
             var data = schedule.ToDataRow();
 

@@ -42,7 +42,10 @@ namespace Acquire.Library.Database {
                     if(this.stream.CanSeek) {
                         var data = new byte[this.stream.Length];
                         this.stream.Seek(0, SeekOrigin.Begin);
-                        this.stream.Read(data, 0, (int)this.stream.Length);
+                        // A single Read may return fewer bytes than asked for.
+                        for(int read = 0, count = 1; read < data.Length && count > 0; read += count) {
+                            count = this.stream.Read(data, read, data.Length - read);
+                        }
 
                         this.data = data;
                     }

@@ -4,7 +4,7 @@ using Acquire.Library.Xml;
 
 namespace Acquire.Library.Integration
 {
-    [XmlFactory(typeof(JsonImportSource))]
+    [XmlFactory(typeof(JsonImportSourceType))]
     public class JsonImportSource : ImportSource
     {
         private const string JsonXmlTag = "JsonImportSource";
@@ -39,13 +39,13 @@ namespace Acquire.Library.Integration
 
         }
 
-        private class JsonImportSourceType
+        private class JsonImportSourceType : PropertyObjectType
         {
-            public JsonImportSourceType()
+            public JsonImportSourceType() : base(typeof(JsonImportSource), JsonXmlTag)
             {
             }
 
-            protected internal JsonImportSource CreateInstance(string objectId)
+            protected internal override IXmlObject CreateInstance(string objectId)
             {
                 return new JsonImportSource(objectId);
             }

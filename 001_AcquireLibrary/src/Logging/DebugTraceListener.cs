@@ -19,13 +19,12 @@ namespace Acquire.Library.Logging
             // uses ToString.
             if (data is Microsoft.Practices.EnterpriseLibrary.Logging.LogEntry && this.Formatter != null)
             {
-                this.WriteLine(this.Formatter.Format((Microsoft.Practices.EnterpriseLibrary.Logging.LogEntry)data));
+                Debug.WriteLine(this.Formatter.Format((Microsoft.Practices.EnterpriseLibrary.Logging.LogEntry)data));
             }
             else
             {
-                // Because WriteLine below does nothing, output from TraceData is discarded as the
-                // class stands; override WriteLine to send it somewhere.
-                this.WriteLine(data.ToString());
+                // Trace records go to the debug output; WriteLine below stays silent.
+                Debug.WriteLine(data.ToString());
             }
         }
 

@@ -113,7 +113,8 @@ namespace Acquire.Library.Mail
                             mailServerConfiguration.MailServerPassword);
                 }
 
-                var message = new MailMessage(
+                // Disposing the message also disposes its attachments' streams.
+                using var message = new MailMessage(
                     mailServerConfiguration.MailServerFromAddress,
                     toAddresses,
                     subject,

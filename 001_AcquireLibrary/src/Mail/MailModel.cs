@@ -157,11 +157,10 @@ namespace Acquire.Library.Mail
                 return false;
             }
 
-            // Attachments match regardless of order, but with duplicates a count check plus Any
-            // can treat lists like [A, A, B] and [A, B, B] as equal.
+            // Attachments match regardless of order; each must occur as often in both lists.
             foreach (var attachment in Attachments)
             {
-                if (!other.Attachments.Any(o => o.Equals(attachment)))
+                if (Attachments.Count(o => o.Equals(attachment)) != other.Attachments.Count(o => o.Equals(attachment)))
                 {
                     return false;
                 }

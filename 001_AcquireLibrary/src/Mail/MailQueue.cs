@@ -65,8 +65,8 @@ namespace Acquire.Library.Mail
                         ex.Message);
                     Log.General.Error(sendFailedError);
 
-                    // Only messages with a Context get a database log entry; without one the
-                    // failure goes only to the general log.
+                    // Only messages whose Context names a job or cache group get a database log
+                    // entry; without one the failure goes only to the general log.
                     if (mailModel.Value.Context != null)
                     {
                         int? jobId = null;
@@ -84,7 +84,7 @@ namespace Acquire.Library.Mail
                                 jobIdString = jobIdString.Substring(0, jobInd);
                             }
 
-                            jobId = int.Parse(jobIdString);
+                            jobId = int.TryParse(jobIdString, out var parsedJobId) ? parsedJobId : (int?)null;
                         }
                         else
                         {
@@ -99,14 +99,17 @@ namespace Acquire.Library.Mail
                                     cacheIdString = cacheIdString.Substring(0, cacheInd);
                                 }
 
-                                cacheId = int.Parse(cacheIdString);
+                                cacheId = int.TryParse(cacheIdString, out var parsedCacheId) ? parsedCacheId : (int?)null;
                             }
                         }
 
-                        var xml = this.ToXml(jobId, cacheId, ex);
-                        // Passing 30 is the log type for mail failures; the entry is tied to
-                        // whichever id was found.
-                        context.AddLog("Mail", 30, "Mail in queue could not be sent", string.Empty, xml, null, jobId, cacheId);
+                        if (jobId != null || cacheId != null)
+                        {
+                            var xml = this.ToXml(jobId, cacheId, ex);
+                            // Passing 30 is the log type for mail failures; the entry is tied to
+                            // whichever id was found.
+                            context.AddLog("Mail", 30, "Mail in queue could not be sent", string.Empty, xml, null, jobId, cacheId);
+                        }
                     }
 
                     allSentSuccessfully = false;
@@ -123,7 +126,7 @@ namespace Acquire.Library.Mail
         }
 
         /// <summary>
-        /// Builds a MailQueueMessage document with the success flag, optional error, the mail XML
+        /// Logs a MailQueueMessage document with the success flag, optional error, the mail XML
         /// and each attachment's XML nested under it.
         /// </summary>
         private static void LogMessage(
@@ -156,6 +159,8 @@ namespace Acquire.Library.Mail
                 var xAttachmentDocument = XDocument.Parse(attachment.ToXml(false, true));
                 xAttachmentBaseElement?.Add(xAttachmentDocument.Root);
             }
+
+            context.AddLog(QueuedMailLogType, logTypeId, "Mail in queue was sent", string.Empty, xDocument.ToString(), null);
         }
 
         private string ToXml(int? jobId, int? cacheGroupId, Exception ex)

@@ -117,11 +117,11 @@ namespace Acquire.Library.Serialization
         /// Tries to get the flyweight of the specified value, if it exists.
         /// </summary>
         /// <param name="value">The value to obtain the flyweight for.</param>
-        /// <returns>If the flyweight does not exist, then the method return <c>null</c>; otherwise,
+        /// <returns>If the flyweight does not exist, then the method returns the value unchanged; otherwise,
         /// it returns the flyweight of the object.</returns>
         /// <remarks>Unlike the <see cref="Apply"/> method, this method does not affect the state of the
-        /// referenced <see cref="Flyweighter{T}"/> object. A <c>null</c> value will be returned if the
-        /// value does not already exist within the collection.</remarks>
+        /// referenced <see cref="Flyweighter{T}"/> object. The value itself is returned if it
+        /// does not already exist within the collection.</remarks>
         public T TryApply(T value)
         {
             T flyweight;
@@ -130,14 +130,14 @@ namespace Acquire.Library.Serialization
                 return flyweight;
             }
 
-            return null;
+            return value;
         }
 
         /// <summary>
         /// Removes the cached values from this instance, if there were any.
         /// </summary>
         /// <remarks>
-        /// Subsequent calls to <see cref="TryApply(T)"/> will return <c>null</c>
+        /// Subsequent calls to <see cref="TryApply(T)"/> will return the value passed in
         /// until the value is flyweighted again with <see cref="Apply(T)"/>.
         /// </remarks>
         public void Flush()

@@ -102,7 +102,7 @@ namespace Acquire.Library.Serialization
                 }
                 else
                 {
-                    return value.ToString();
+                    return Convert.ToString(value, CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -211,7 +211,7 @@ namespace Acquire.Library.Serialization
                         return null;
                     }
 
-                    var result = value.ToString();
+                    var result = ToXmlText(value);
                     return string.IsNullOrEmpty(result) ? null : result;
                 }
 
@@ -229,6 +229,12 @@ namespace Acquire.Library.Serialization
 
         public override string GetAttribute(string name, string namespaceUri)
         {
+            // An empty namespace names an attribute without a prefix.
+            if (string.IsNullOrEmpty(namespaceUri))
+            {
+                return this.GetAttribute(name);
+            }
+
             return this.GetAttribute(name, new Uri(namespaceUri));
         }
 
@@ -240,7 +246,7 @@ namespace Acquire.Library.Serialization
                 throw new ArgumentOutOfRangeException(nameof(i));
             }
 
-            return this.values[i2].ToString();
+            return this.values[i2] == null ? null : ToXmlText(this.values[i2]);
         }
 
         public override bool MoveToAttribute(string name)
@@ -278,11 +284,18 @@ namespace Acquire.Library.Serialization
 
         public override bool MoveToNextAttribute()
         {
+            // On the element itself, the next attribute is the first one.
+            if (this.nodeType == System.Xml.XmlNodeType.Element)
+            {
+                return this.MoveToFirstAttribute();
+            }
+
             this.current++;
             while (this.current != this.end && this.names[this.current] != null)
             {
                 if (this.names[this.current] != ValueAttribute)
                 {
+                    this.nodeType = System.Xml.XmlNodeType.Attribute;
                     this.localName = this.names[this.current];
                     return true;
                 }
@@ -295,7 +308,8 @@ namespace Acquire.Library.Serialization
 
         public override bool MoveToElement()
         {
-            if (this.nodeType == System.Xml.XmlNodeType.Attribute && this.currentElement > -1)
+            // ReadAttributeValue leaves the reader on the attribute's text.
+            if ((this.nodeType == System.Xml.XmlNodeType.Attribute || this.nodeType == System.Xml.XmlNodeType.Text) && this.currentElement > -1)
             {
                 this.current = this.currentElement;
                 this.localName = this.names[this.current - 1];
@@ -309,8 +323,14 @@ namespace Acquire.Library.Serialization
 
         public override bool ReadAttributeValue()
         {
-            // Not really supported (attributes only have one value)
-            return this.Value != null;
+            // Attributes only have one value: the first call moves onto it as text, the next ends.
+            if (this.nodeType != System.Xml.XmlNodeType.Attribute)
+            {
+                return false;
+            }
+
+            this.nodeType = System.Xml.XmlNodeType.Text;
+            return true;
         }
 
         public override bool Read()
@@ -440,6 +460,22 @@ namespace Acquire.Library.Serialization
         #endregion
 
         #region Methods
+
+        /// <summary>Gives a JSON value as XML text: lower-case booleans, round-trip dates, invariant numbers.</summary>
+        private static string ToXmlText(object value)
+        {
+            if (value is bool)
+            {
+                return (bool)value ? "true" : "false";
+            }
+
+            if (value is DateTime)
+            {
+                return ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
+            }
+
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
 
         protected override void Dispose(bool disposing)
         {

@@ -25,6 +25,8 @@ namespace Acquire.Library.Settings
 
 		private bool hasAttemptedConfig;
 
+		private bool redoingSettings;
+
 		/// <summary>Gets a value indicating whether this object is read only.</summary>
 		/// <value>true if this object is read only, false if not.</value>
 		public override bool IsReadOnly => Config == null;
@@ -130,7 +132,7 @@ namespace Acquire.Library.Settings
 			}
 			else
 			{
-				var userSettingsSectionGroup = Config.GetSectionGroup("userSettings");
+				var userSettingsSectionGroup = Config?.GetSectionGroup("userSettings");
 				if (userSettingsSectionGroup == null)
 				{
 					userSettingsSectionGroup = new UserSettingsGroup();
@@ -349,6 +351,14 @@ namespace Acquire.Library.Settings
 
 		private void RedoSettings()
 		{
+			// Replaying a setting looks its section up again, which can fail the same way and
+			// land here; one replay at a time keeps that from recursing.
+			if (redoingSettings)
+			{
+				return;
+			}
+
+			redoingSettings = true;
 			try
 			{
 				config = GetConfiguration();
@@ -360,6 +370,10 @@ namespace Acquire.Library.Settings
 			catch (ConfigurationErrorsException)
 			{
 				// File could not be re-loaded anyway, and generally more serious exceptions will already have occurred. Nothing we can do here - suppress and move on to our fallback.
+			}
+			finally
+			{
+				redoingSettings = false;
 			}
 		}
 	}

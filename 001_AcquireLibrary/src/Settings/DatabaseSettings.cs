@@ -26,11 +26,11 @@ namespace Acquire.Library.Settings
             this.isAcquireDatabase = isAcquire;
             this.modifiedSettings = new HashSet<string>();
 
-            // Reading Cache here loads it immediately; dropping the provider afterwards pins the
-            // instance to that snapshot, and Save then needs a provider it no longer has.
-            if (forceCache && this.Cache != null)
+            // Reading Cache here loads it immediately, which pins the instance to that snapshot; the
+            // provider stays for Save.
+            if (forceCache)
             {
-                this.provider = null;
+                _ = this.Cache;
             }
         }
 
@@ -139,9 +139,10 @@ namespace Acquire.Library.Settings
             lock (this.lockObject)
             {
 
-                // An unknown key is added with a datatype inferred from the value, which then
-                // passes the type check below.
-                if (!this.Cache.ContainsKey(setting.FullName))
+                // An unknown key is added with a datatype inferred from the value; if the value
+                // then fails the type check below, the key is taken out again.
+                var isNew = !this.Cache.ContainsKey(setting.FullName);
+                if (isNew)
                 {
                     this.AddSetting(setting, value);
                 }
@@ -196,6 +197,11 @@ namespace Acquire.Library.Settings
                 }
 
                 // No conversion matched; the cache and modified set are left unchanged.
+                if (isNew)
+                {
+                    this.cache.Remove(setting.FullName);
+                }
+
                 throw new ArgumentException("Invalid type", "value");
             }
         }

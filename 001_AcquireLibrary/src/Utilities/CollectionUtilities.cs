@@ -91,7 +91,7 @@ namespace Acquire.Library.Utilities
             int index = 0;
             foreach (var sourceItem in source)
             {
-                if (comparer.Equals(sourceItem, item))
+                if ((comparer ?? EqualityComparer<T>.Default).Equals(sourceItem, item))
                 {
                     return index;
                 }

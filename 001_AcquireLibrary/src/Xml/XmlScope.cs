@@ -188,13 +188,14 @@ namespace Acquire.Library.Xml
                     return this.Deserialize<T>(sr.ReadToEnd());
             }
 
+            var start = s.Position;
             using (StreamReader sr = new StreamReader(s))
             {
                 char nextNonSpaceChar = ' ';
-                // Skips only space characters. Tabs, newlines and a byte-order mark stop the loop
-                // and cause the "does not look like" exception. At the end of the stream, Read
-                // returns -1, which becomes a non-space character and stops the loop.
-                while (nextNonSpaceChar == ' ')
+                // Skips white space, as the string overload does; the reader takes a byte-order
+                // mark itself. At the end of the stream, Read returns -1, which becomes a
+                // non-space character and stops the loop.
+                while (char.IsWhiteSpace(nextNonSpaceChar))
                 {
                     nextNonSpaceChar = (char)sr.Read();
                 }
@@ -217,7 +218,7 @@ namespace Acquire.Library.Xml
 
                 // Rewinds past the peeked characters. The StreamReader's buffer is not used again,
                 // because the format-specific reader reads from the stream directly.
-                s.Seek(0, SeekOrigin.Begin);
+                s.Seek(start, SeekOrigin.Begin);
 
                 return serializationFormat == SerializationFormat.Json
                            ? this.FromJson<T>(s)

@@ -48,16 +48,21 @@ namespace Acquire.Library.Xml
         {
             IXmlObjectFactory factory;
 
-            // The global dictionary is read here without a lock, even though it is written under a
-            // lock below.
-            if (GlobalFactories.TryGetValue(type, out factory))
+            // The dictionaries are read under the same locks they are written under below.
+            lock (GlobalFactories)
             {
-                return factory;
+                if (GlobalFactories.TryGetValue(type, out factory))
+                {
+                    return factory;
+                }
             }
 
-            if (this.factories.TryGetValue(type, out factory))
+            lock (this.factories)
             {
-                return factory;
+                if (this.factories.TryGetValue(type, out factory))
+                {
+                    return factory;
+                }
             }
 
             Type requestedType = type;

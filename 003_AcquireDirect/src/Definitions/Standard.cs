@@ -104,9 +104,7 @@ namespace Acquire.Direct.Definitions
         { 
             ID = acqData.ID;
             Name = acqData.Name;
-            // Value is assigned directly, without the NumericValue conversion used for the other
-            // numbers.
-            Value = acqData.Value;
+            Value = TypesMapping.NumericValue(acqData.Value);
             Deviation = TypesMapping.NumericValue(acqData.Deviation);
             Range = TypesMapping.NumericValue(acqData.Range);
             AcceptableMinimum = TypesMapping.NumericValue(acqData.AcceptableMin);

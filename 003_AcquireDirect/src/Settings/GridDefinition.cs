@@ -22,10 +22,7 @@ namespace Acquire.Direct.Settings
         public string Units { get { return units; } internal set { units = value; } }
         private string datum;
         private string ellipsoid;
-        /// <summary>
-        /// Ellipsoid has no setter; it is only filled by SetData.
-        /// </summary>
-        public string Ellipsoid { get { return ellipsoid; } }
+        public string Ellipsoid { get { return ellipsoid; } internal set { ellipsoid = value; } }
         protected string[] Parameters = new string[0];
         public IEnumerable<string> Params { get { return Parameters; } }
         public string Datum { get { return datum; } internal set { datum = value; } }
@@ -61,6 +58,7 @@ namespace Acquire.Direct.Settings
                 acqGrid.ProjectionMethod = ProjectionMethod;
                 acqGrid.ProjectionType = ProjectionType;
                 acqGrid.Units = Units;
+                acqGrid.Params = MarshalAcquireData.CopyToPointer(Parameters, out acqGrid.NumParams);
                 if(Maximum!=null)
                 {
                     acqGrid.XMax = TypesMapping.AcqNumericValue(Maximum.East);
@@ -91,7 +89,6 @@ namespace Acquire.Direct.Settings
             // null after this call.
             Minimum = new Coordinate(acqGrid.XMin, acqGrid.YMin, acqGrid.ZMin);
             Maximum = new Coordinate(acqGrid.XMax, acqGrid.YMax, acqGrid.ZMax);
-            // Parameters are read here, but AcqDirectGrid does not write them back.
             Parameters = MarshalAcquireData.MarshalStringArray((uint)acqGrid.NumParams, acqGrid.Params);
         }
         #endregion

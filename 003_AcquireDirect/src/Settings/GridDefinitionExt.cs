@@ -6,14 +6,14 @@ namespace Acquire.Direct.Settings
     {
         public GridDefinitionExt(){}
         /// <summary>
-        /// Copies a definition field by field. Ellipsoid is not copied because its setter is
-        /// private, so the copy leaves it null.
+        /// Copies a definition field by field.
         /// </summary>
         public GridDefinitionExt(IGridDefinition src):this()
         {
             GridName = src.GridName;
             Description = src.Description;
             Datum = src.Datum;
+            Ellipsoid = src.Ellipsoid;
             Maximum = src.Maximum;
             Minimum = src.Minimum;
             ProjectionMethod = src.ProjectionMethod;

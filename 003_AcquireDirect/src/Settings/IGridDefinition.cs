@@ -25,6 +25,8 @@ namespace Acquire.Direct.Settings
 
         string Datum { get; }
 
+        string Ellipsoid { get; }
+
         string ProjectionMethod { get; }
 
         string ProjectionType { get; }

@@ -806,6 +806,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrError = Marshal.StringToHGlobalAnsi(str);
             AcqInterfaceNativeMethods.AcqHGetLastError(sybeViaHandle, ptrError, str.Length);
             str = Marshal.PtrToStringAnsi(ptrError);
+            Marshal.FreeHGlobal(ptrError);
             // Always a single entry, which may be empty.
             return new string[] { str.TrimEnd() };
         }

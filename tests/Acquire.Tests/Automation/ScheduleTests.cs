@@ -81,6 +81,9 @@ namespace Acquire.Tests.Automation
             Assert.True(schedule.CanBeRunning(day.AddHours(8)));
             Assert.False(schedule.CanBeRunning(Today.AddDays(1).AddHours(8)));
             Assert.False(schedule.CanBeRunning(day.AddHours(10)));
+
+            var open = Row(RecurrenceType.DaysOfWeek, Today.AddDays(-30), 70000, null, interval: 1 << (int)day.DayOfWeek);
+            Assert.Equal(day.AddHours(7), open.GetNextStartRangeFrom(Today).Start);
         }
 
         [Fact]
@@ -94,6 +97,13 @@ namespace Acquire.Tests.Automation
 
             var thirtyFirst = Row(RecurrenceType.DayOfMonth, new DateTime(2000, 1, 1), 60000, 70000, interval: 31);
             Assert.Equal(new DateTime(2031, 5, 31, 6, 0, 0), thirtyFirst.GetNextStartRangeFrom(new DateTime(2031, 4, 1)).Start);
+
+            var open = Row(RecurrenceType.DayOfMonth, new DateTime(2000, 1, 1), 60000, null, interval: 15);
+            Assert.Equal(new DateTime(2031, 4, 15, 6, 0, 0), open.GetNextStartRangeFrom(new DateTime(2031, 4, 1)).Start);
+
+            // A window over midnight from the 28th: January's end, the 29th, moves to 28 February.
+            var overMidnight = Row(RecurrenceType.DayOfMonth, new DateTime(2000, 1, 1), 220000, 20000, interval: 28);
+            Assert.Equal(new DateTime(2031, 2, 28, 22, 0, 0), overMidnight.GetNextStartRangeFrom(new DateTime(2031, 1, 29)).Start);
         }
 
         [Fact]
@@ -114,6 +124,9 @@ namespace Acquire.Tests.Automation
             }
 
             Assert.Equal(lastMonday.AddHours(9), last.GetNextStartRangeFrom(month).Start);
+
+            var open = Row(RecurrenceType.RelativeToStartOfMonth, new DateTime(2000, 1, 1), 90000, null, interval: 1 << (int)DayOfWeek.Monday, relative: (int)RelativeIntervals.First);
+            Assert.Equal(firstMonday.AddHours(9), open.GetNextStartRangeFrom(month).Start);
         }
     }
 }

@@ -40,6 +40,11 @@ namespace Acquire.Tests.Database
             Assert.True(db.IsAdministrator());
             Assert.Equal(string.Empty, db.LastError);
             Assert.Equal($"Data Source={store.Location};Initial Catalog=Acquire", db.DatabaseId);
+
+            // The last key of a connection string needs no semicolon after it.
+            Execute("INSERT INTO [AcqIntegration].[DataStore] ([DataStoreId], [Name], [Description], [ConnectionDetails]) VALUES (72, 'Bare', '', 'Server=127.0.0.1;Database=Bare')");
+            var bare = db.RetrieveDataStores().Single(s => s.StoreIdentifier == "72");
+            Assert.Equal(new[] { "127.0.0.1", "Bare" }, new[] { bare.Location, bare.Database });
         }
 
         [Fact]
@@ -61,6 +66,10 @@ namespace Acquire.Tests.Database
             job.Tasks.Add(new AcquireJobTask("Import", "Second", false, 2, false, true, new byte[] { 3 }));
             job.MailTemplateIds.Add(mail.MailTemplateId.Value);
             db.Save(job);
+
+            var loader = new JobLoader(null, db);
+            loader.Load();
+            Assert.Single(loader.Load(), j => j.Id == job.Id);
 
             var loaded = new JobLoader(null, db).Load(job.Id.Value);
             Assert.Equal(new object[] { "Nightly", "Exports", true, "ops" }, new object[] { loaded.Label, loaded.Description, loaded.SendMail, loaded.Properties["Owner"] });
@@ -90,6 +99,23 @@ namespace Acquire.Tests.Database
             Assert.Null(db.LoadJob(job.Id.Value));
             Assert.Empty(db.LoadTasks(job.Id.Value));
             Assert.Empty(db.LoadSchedules("[SCHEDULEID] = " + loaded.Schedule.Id));
+        }
+
+        [Fact]
+        public void JobSavedAgainKeepsAllItsTasks()
+        {
+            var db = new DatabaseAccess(ConnectionString);
+            var job = Job.Create("Many tasks");
+            job.Description = "";
+            job.Schedule.Name = "Many tasks";
+            for (var i = 1; i <= 256; i++)
+            {
+                job.Tasks.Add(new AcquireJobTask("Task " + i, "", true, i, false, false, new byte[] { 1 }));
+            }
+
+            db.Save(job);
+            db.Save(job);
+            Assert.Equal(256, db.LoadTasks(job.Id.Value).Count);
         }
 
         /// <summary>A task with a null Description is refused at save, as SQL Server refuses it, not stored to fail at load.</summary>
@@ -152,6 +178,7 @@ namespace Acquire.Tests.Database
             var history = JobRun.LoadHistory(job.Id, db);
             Assert.Equal("History", history.Single().Label);
             Assert.Empty(JobRun.LoadHistory(job.Id, db, DateTime.Now));
+            Assert.Single(JobRun.LoadHistory(job.Id, db, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1)));
 
             JobRun.DeleteRunHistory(job.Id, db);
             Assert.Equal(string.Empty, db.LastError);

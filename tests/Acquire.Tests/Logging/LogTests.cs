@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Acquire.Library;
@@ -40,6 +41,24 @@ namespace Acquire.Tests.Logging
                 .ToList();
             Assert.Single(lines);
             Assert.EndsWith("Error [General] Error " + marker, lines[0]);
+        }
+
+        [Fact]
+        public void DebugTraceListenerWritesTraceRecordsToTheDebugOutput()
+        {
+            var output = new StringWriter();
+            var listener = new TextWriterTraceListener(output);
+            Trace.Listeners.Add(listener);
+            try
+            {
+                new DebugTraceListener().TraceData(null, "Tests", TraceEventType.Error, 1, "Trace record");
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+            }
+
+            Assert.Contains("Trace record", output.ToString());
         }
     }
 }

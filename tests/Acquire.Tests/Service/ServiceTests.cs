@@ -43,6 +43,7 @@ namespace Acquire.Tests.Service
             Assert.Contains(mail, m => m.Contains("Subject: Nightly done"));
             Assert.Contains(mail, m => m.Contains("Subject: Report") && m.Contains("report.csv"));
             Assert.Empty(pass.Database.LoadMailQueue());
+            Assert.Contains(pass.Database.LoadLogs("Queued Mail Message"), l => ((string)l["LOGDETAILS"]).Contains("Report"));
         }
 
         [Fact]
@@ -53,6 +54,16 @@ namespace Acquire.Tests.Service
             var tasks = run.TaskRuns.OrderBy(t => t.RunOrderNumber).Select(t => t.Status).ToList();
             Assert.Equal(AcquireJobTask.Status.Failed, tasks[0]);
             Assert.DoesNotContain(AcquireJobTask.Status.Succeeded, tasks);
+        }
+
+        /// <summary>A run left active by a stopped service is ended Cancelled before the next run starts.</summary>
+        [Fact]
+        public void FailingTaskWithoutStopOnErrorEndsTheRunFailedAfterTheRest()
+        {
+            var runs = JobRun.LoadHistory(pass.Lenient, pass.Database);
+            Assert.Equal(new[] { Job.Status.Failed, Job.Status.Cancelled }, runs.Select(r => r.Status).OrderBy(s => s).ToArray());
+            var tasks = runs.Single(r => r.Status == Job.Status.Failed).TaskRuns.OrderBy(t => t.RunOrderNumber).Select(t => t.Status).ToArray();
+            Assert.Equal(new[] { AcquireJobTask.Status.Failed, AcquireJobTask.Status.Succeeded }, tasks);
         }
 
         [Fact]
@@ -110,12 +121,16 @@ namespace Acquire.Tests.Service
                 var misaddressed = new MailTemplateModel("Bad", MailTriggerEventType.Success, new MailModel { ToAddresses = "ops;geo", Subject = "Unsent" });
                 misaddressed.Save(Database);
                 Misaddressed = SaveJob("Misaddressed", misaddressed.MailTemplateId.Value, new byte[] { 1 }, new byte[] { 2 });
+                Lenient = SaveJob("Lenient", null, new byte[0], new byte[] { 2 }, false);
+                Database.Save(new JobRun(Lenient, Database) { TimeStarted = DateTime.Now.AddHours(-1) });
 
                 var group = new CachedCompoundGroup(-1, DataStore, Database) { Label = "Forms", Description = "", Schedule = DueNow() };
                 group.FormDefs.Add(new FormDef("Drillhole", "Collar", true));
                 group.Save();
                 CacheGroup = group.Id.Value;
 
+                // Mail queued by hand, naming no job, that cannot be sent does not hold up the rest.
+                new MailQueue().AddMessage(Database, new MailModel { ToAddresses = "ops;geo", Subject = "Stray", Context = "manual" });
                 var report = new MailModel { ToAddresses = "ops@localhost", Subject = "Report", Body = "Attached." };
                 report.Attachments.Add(new MailAttachmentModel { Name = "report.csv", AttachmentData = new byte[] { 97, 44, 98 } });
                 new MailQueue().AddMessage(Database, report);
@@ -154,6 +169,8 @@ namespace Acquire.Tests.Service
 
             public int Misaddressed { get; }
 
+            public int Lenient { get; }
+
             public int CacheGroup { get; }
 
             public int ExitCode { get; }
@@ -171,7 +188,7 @@ namespace Acquire.Tests.Service
             }
 
             /// <summary>A task with an empty package is one the client cannot load.</summary>
-            private int SaveJob(string label, int? template, byte[] first, byte[] second)
+            private int SaveJob(string label, int? template, byte[] first, byte[] second, bool stopOnError = true)
             {
                 var job = Job.Create(label);
                 job.Description = label;
@@ -182,8 +199,8 @@ namespace Acquire.Tests.Service
                     job.MailTemplateIds.Add(template.Value);
                 }
 
-                job.Tasks.Add(new AcquireJobTask("First", "", true, 1, true, false, first));
-                job.Tasks.Add(new AcquireJobTask("Second", "", true, 2, true, false, second));
+                job.Tasks.Add(new AcquireJobTask("First", "", true, 1, stopOnError, false, first));
+                job.Tasks.Add(new AcquireJobTask("Second", "", true, 2, stopOnError, false, second));
                 Database.Save(job);
                 return job.Id.Value;
             }

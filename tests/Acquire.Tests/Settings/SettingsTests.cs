@@ -87,5 +87,30 @@ namespace Acquire.Tests.Settings
             Assert.True(settings.TryGetSetting(text, out string cleared));
             Assert.Null(cleared);
         }
+
+        /// <summary>A value of a type the table does not take leaves nothing behind for Save.</summary>
+        [Fact]
+        public void RefusedNewSettingIsNotSaved()
+        {
+            var db = new DatabaseAccess(database.ConnectionString);
+            var flag = new Setting("Tests", "Flag");
+            var settings = new DatabaseSettings(db);
+            Assert.Throws<ArgumentException>(() => settings.SetSetting(flag, true));
+            settings.Save();
+            Assert.Equal(string.Empty, db.LastError);
+            Assert.False(new DatabaseSettings(db).TryGetSetting(flag, out string _));
+        }
+
+        [Fact]
+        public void SettingsLoadedAtOnceAreSaved()
+        {
+            var db = new DatabaseAccess(database.ConnectionString);
+            var pinned = new Setting("Tests", "Pinned");
+            var settings = new DatabaseSettings(db, forceCache: true);
+            settings.SetSetting(pinned, "kept");
+            settings.Save();
+            Assert.True(new DatabaseSettings(db).TryGetSetting(pinned, out string kept));
+            Assert.Equal("kept", kept);
+        }
     }
 }
