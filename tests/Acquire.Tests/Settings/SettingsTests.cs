@@ -30,12 +30,8 @@ namespace Acquire.Tests.Settings
         [Fact]
         public void SystemConfigSettingsAreSetSavedReadAndCleared()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "Acquire.Tests." + Guid.NewGuid().ToString("N"));
-            var path = Path.Combine(folder, "System.config");
-            Directory.CreateDirectory(folder);
-            try
+            WithConfigFile(path =>
             {
-                File.WriteAllText(path, PlainConfig);
                 var settings = new SystemConfigSettings(path);
                 Assert.True(settings.TryGetSetting(SystemConfigSettings.ConfigurationConnectionSetting, out string connection));
                 Assert.Equal("Data Source=db;Initial Catalog=Config", connection);
@@ -53,11 +49,23 @@ namespace Acquire.Tests.Settings
                 settings.ClearSetting(SystemConfigSettings.MailServerNameSetting);
                 settings.Save();
                 Assert.False(new SystemConfigSettings(path).TryGetSetting(SystemConfigSettings.MailServerNameSetting, out string _));
-            }
-            finally
+            });
+        }
+
+        /// <summary>Save replays a change once, without recursing, when the file's section no longer reads.</summary>
+        [Fact]
+        public void SaveSurvivesASectionThatNoLongerReads()
+        {
+            WithConfigFile(path =>
             {
-                Directory.Delete(folder, true);
-            }
+                var settings = new SystemConfigSettings(path);
+                var pending = new Setting("System", "Pending");
+                settings.SetSetting(pending, "set");
+                File.WriteAllText(path, PlainConfig.Replace("serializeAs=\"String\"", "serializeAs=\"Unknown\""));
+                Assert.True(settings.TryGetSetting(pending, out string value));
+                Assert.Equal("set", value);
+                settings.Save();
+            });
         }
 
         [Fact]
@@ -111,6 +119,23 @@ namespace Acquire.Tests.Settings
             settings.Save();
             Assert.True(new DatabaseSettings(db).TryGetSetting(pinned, out string kept));
             Assert.Equal("kept", kept);
+        }
+
+        /// <summary>Runs a test on a System.config of its own, holding <see cref="PlainConfig"/>.</summary>
+        private static void WithConfigFile(Action<string> test)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "Acquire.Tests." + Guid.NewGuid().ToString("N"));
+            var path = Path.Combine(folder, "System.config");
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(path, PlainConfig);
+                test(path);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }
