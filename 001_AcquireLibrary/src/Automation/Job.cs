@@ -232,12 +232,17 @@ namespace Acquire.Library.Automation
                             throw new InvalidOperationException("Critical error accessing JobRun.");
                     }
 
-                    LastSuccessfulTime = timeProvider.Now();
-                    UpdateJobTime(false, LastSuccessfulTime.Value);
+                    var finished = timeProvider.Now();
+                    // A run that ended Failed or Cancelled records no success time.
+                    if (jobRun == null || jobRun.Status == Status.Running)
+                    {
+                        LastSuccessfulTime = finished;
+                        UpdateJobTime(false, finished);
+                    }
 
                     if (jobRun != null)
                     {
-                        jobRun.TimeFinished = LastSuccessfulTime;
+                        jobRun.TimeFinished = finished;
                         // A task that failed without StopOnError, or a run cancelled from outside
                         // while its last task finished, keeps that status.
                         if (jobRun.Status == Status.Running)

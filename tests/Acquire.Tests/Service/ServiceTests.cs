@@ -12,8 +12,8 @@ using Xunit;
 namespace Acquire.Tests.Service
 {
     /// <summary>
-    /// One pass of the service (AcquireService.exe --once) against a data store holding two jobs
-    /// and a cache group that are due now, with the client and SMTP stand-ins.
+    /// One pass of the service (AcquireService.exe --once) against a data store holding jobs and
+    /// a cache group that are due now, with the client and SMTP stand-ins.
     /// </summary>
     public class ServiceTests : IClassFixture<ServiceTests.OnePass>
     {
@@ -64,6 +64,7 @@ namespace Acquire.Tests.Service
             Assert.Equal(new[] { Job.Status.Failed, Job.Status.Cancelled }, runs.Select(r => r.Status).OrderBy(s => s).ToArray());
             var tasks = runs.Single(r => r.Status == Job.Status.Failed).TaskRuns.OrderBy(t => t.RunOrderNumber).Select(t => t.Status).ToArray();
             Assert.Equal(new[] { AcquireJobTask.Status.Failed, AcquireJobTask.Status.Succeeded }, tasks);
+            Assert.Null(new JobLoader(pass.DataStore, pass.Database).Load(pass.Lenient).LastSuccessfulTime);
         }
 
         [Fact]
