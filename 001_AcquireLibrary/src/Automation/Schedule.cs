@@ -17,6 +17,9 @@ namespace Acquire.Library.Automation {
 		/// </summary>
 		private static readonly TimeSpan OneDay = new TimeSpan(1, 0, 0, 0);
 
+		/// <summary>The window of a schedule with no duration: until a minute before the next day's start, as for EveryNDays.</summary>
+		private static readonly TimeSpan OpenWindow = OneDay - TimeSpan.FromMinutes(1);
+
 		private string name;
 		private int id;
 		private bool isEnabled;
@@ -600,10 +603,8 @@ namespace Acquire.Library.Automation {
 			DateTime? hardEndOfNextRunTime = null;
 			if (Duration != null)
 				hardEndOfNextRunTime = nextRunStartTime + Duration.Value;
-			// As for EveryNDays, a schedule with no duration may start until a minute before the
-			// next day's start.
 			if (!hardEndOfNextRunTime.HasValue)
-				hardEndOfNextRunTime = nextRunStartTime.AddDays(1).AddMinutes(-1);
+				hardEndOfNextRunTime = nextRunStartTime + OpenWindow;
 			// Stop if we have to look more than a week and a day into the future, or if there is a hard end time and we have reached it
 			while (nextRunStartTime <= DateTime.Today.AddDays(8) && (hardEndTime == null || nextRunStartTime < hardEndTime.Value)) {
 				if (Interval.DaysOfWeek.Contains(nextRunStartTime.DayOfWeek)) {
@@ -635,9 +636,7 @@ namespace Acquire.Library.Automation {
 			var initialRunTime = new DateTime(now.Year, now.Month, 1).Add(StartTime);
 			initialRunTime = initialRunTime.AddMonths(-1);
 			var nextRunStartTime = initialRunTime;
-			// As for EveryNDays, a schedule with no duration may start until a minute before the
-			// next day's start.
-			var window = Duration ?? OneDay.Add(TimeSpan.FromMinutes(-1));
+			var window = Duration ?? OpenWindow;
 			var nextRunEndTime = (DateTime?) initialRunTime + window;
 			var hardEndTime = GetHardEndTime();
 			var subDayInterval = GetSubDayInterval();
@@ -724,9 +723,7 @@ namespace Acquire.Library.Automation {
 						if (Interval.RelativeInterval.HasFlag(desiredWeekFlag) ||
 						    Interval.RelativeInterval.HasFlag(RelativeIntervals.Last) && lastWeekInMonth) {
 							var possibleDateTime = dayToCheck.AddHours(StartTime.Hours).AddMinutes(StartTime.Minutes);
-							// As for EveryNDays, a schedule with no duration may start until a
-							// minute before the next day's start.
-							var possibleEndTime = possibleDateTime + (Duration ?? OneDay.Add(TimeSpan.FromMinutes(-1)));
+							var possibleEndTime = possibleDateTime + (Duration ?? OpenWindow);
 							var nextRunDate = possibleDateTime;
 							while (nextRunDate < possibleEndTime) {
 								if (now < nextRunDate)

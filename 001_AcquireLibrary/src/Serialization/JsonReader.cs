@@ -88,22 +88,7 @@ namespace Acquire.Library.Serialization
                 }
 
                 var value = this.values[this.current];
-                if (value == null)
-                {
-                    return string.Empty;
-                }
-                else if (value is bool)
-                {
-                    return (bool)value == false ? "false" : "true";
-                }
-                else if (value is DateTime)
-                {
-                    return ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
-                }
-                else
-                {
-                    return Convert.ToString(value, CultureInfo.InvariantCulture);
-                }
+                return value == null ? string.Empty : ToXmlText(value);
             }
         }
 
