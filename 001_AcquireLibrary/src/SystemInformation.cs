@@ -235,17 +235,19 @@ namespace Acquire.Library
 
         private static IEnumerable<object> SearchRegistry(RegistryKey root, string subkey, string search)
         {
-            foreach (var sub in root.OpenSubKey(subkey).GetSubKeyNames())
+            using (var key = root.OpenSubKey(subkey))
+            foreach (var sub in key.GetSubKeyNames())
             {
-                foreach (var value in root.OpenSubKey(subkey).OpenSubKey(sub).GetValueNames())
+                using (var subKey = key.OpenSubKey(sub))
+                foreach (var value in subKey.GetValueNames())
                 {
                     if (value == search)
                     {
-                        yield return root + @"\" + subkey + @"\" + sub + @"\" + value + "=" + root.OpenSubKey(subkey).OpenSubKey(sub).GetValue(value);
+                        yield return root + @"\" + subkey + @"\" + sub + @"\" + value + "=" + subKey.GetValue(value);
                     }
                 }
 
-                foreach (var result in SearchRegistry(root.OpenSubKey(subkey), sub, search))
+                foreach (var result in SearchRegistry(key, sub, search))
                 {
                     yield return result;
                 }
