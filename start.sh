@@ -16,7 +16,7 @@ dotnet build stubs/Smtp/Smtp.csproj -v q -nologo >&2
 
 connection="Server=127.0.0.1,$sql_port;Database=Acquire;User Id=sa;Password=standin;"
 {
-    cat 001_AcquireLibrary/Database/Schema.sql
+    cat Acquire.Library/Database/Schema.sql
     echo "GO"
     echo "INSERT INTO [AcqIntegration].[DataStore] ([DataStoreId], [Name], [Description], [ConnectionDetails]) VALUES (1, 'Acquire', 'Local data store', '$connection');"
     # The subscription key "subscription-key" as FileObfuscation.SimpleEncode stores it.

@@ -11,7 +11,7 @@ namespace Acquire.Tests.Database
 {
     /// <summary>
     /// Starts the SQL Server stand-in (stubs/SqlServer) on a free port of 127.0.0.1 with a fresh
-    /// database file that has 001_AcquireLibrary/Database/Schema.sql applied, and stops it at the end.
+    /// database file that has Acquire.Library/Database/Schema.sql applied, and stops it at the end.
     /// Use it as a class fixture for a database of the class's own, or through the collection below.
     /// </summary>
     public sealed class SqlServerFixture : IDisposable
@@ -29,7 +29,7 @@ namespace Acquire.Tests.Database
                 .Where(File.Exists)
                 .OrderByDescending(File.GetLastWriteTimeUtc)
                 .FirstOrDefault() ?? throw new InvalidOperationException("The SQL Server stand-in is not built: dotnet build stubs/SqlServer");
-            var schema = Path.Combine(root, "001_AcquireLibrary", "Database", "Schema.sql");
+            var schema = Path.Combine(root, "Acquire.Library", "Database", "Schema.sql");
             var port = FreePort();
             databaseFile = Path.Combine(Path.GetTempPath(), "Acquire.Tests." + Guid.NewGuid().ToString("N") + ".db");
             server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port} --db \"{databaseFile}\" --schema \"{schema}\"")
