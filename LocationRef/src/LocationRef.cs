@@ -83,7 +83,7 @@ internal class LocationRef : IDisposable
   {
     *hdop = m_HDOP;
     *pdop = m_PDOP;
-    *(int*) spatialReferenceId = (int) m_SpatialReferenceId;
+    *spatialReferenceId = m_SpatialReferenceId;
   }
 
   public void Stop()
@@ -111,6 +111,6 @@ internal class LocationRef : IDisposable
   public void Dispose()
   {
     this.Dispose(true);
-    GC.SuppressFinalize((object) this);
+    GC.SuppressFinalize(this);
   }
 }
