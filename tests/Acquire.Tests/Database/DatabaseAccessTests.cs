@@ -9,7 +9,7 @@ using Xunit;
 namespace Acquire.Tests.Database
 {
     /// <summary>
-    /// The library's own database calls against the SQL Server stand-in (PLAN jobs 7, 8 and 14).
+    /// The library's own database calls against the SQL Server stand-in.
     /// </summary>
     [Collection(SqlServerCollection.Name)]
     public class DatabaseAccessTests

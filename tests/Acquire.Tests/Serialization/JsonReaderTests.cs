@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Acquire.Tests.Serialization
 {
-    /// <summary>PLAN job 12: the JSON reader gives attributes as an XML reader does.</summary>
+    /// <summary>The JSON reader gives attributes as an XML reader does.</summary>
     public class JsonReaderTests
     {
         [Fact]

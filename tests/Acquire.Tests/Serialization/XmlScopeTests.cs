@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Acquire.Tests.Serialization
 {
-    /// <summary>PLAN job 12: XmlScope reads an object through the factory its class names.</summary>
+    /// <summary>XmlScope reads an object through the factory its class names.</summary>
     public class XmlScopeTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Acquire.Tests.Settings
 {
-    /// <summary>PLAN job 9: settings in System.config and in the database, set, saved, read back and cleared.</summary>
+    /// <summary>Settings in System.config and in the database, set, saved, read back and cleared.</summary>
     [Collection(SqlServerCollection.Name)]
     public class SettingsTests
     {
