@@ -18,8 +18,8 @@ namespace Acquire.Reflex
             var result = new List<ReflexIntegrationSectionTypes>();
             // Any nested collection being null throws here, because the loops do not check for
             // null.
-            var json = JsonConvert.DeserializeObject<List<Project>>(source);
-            foreach (Project project in json)
+            var projects = JsonConvert.DeserializeObject<List<Project>>(source);
+            foreach (Project project in projects)
             {
                 foreach (Drillhole drillhole in project.Drillholes)
                 {
