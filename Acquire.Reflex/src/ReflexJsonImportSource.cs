@@ -111,7 +111,7 @@ namespace Acquire.Reflex
             // The dictionary is reused and overwritten as the loops descend, so after a loop ends
             // it still holds the last drillhole or survey visited.
             var parents = new Dictionary<Type, object>();
-            var projects = DerserializeSourceData();
+            var projects = DeserializeSourceData();
 
             foreach (Project project in projects)
             {
@@ -153,7 +153,7 @@ namespace Acquire.Reflex
             }
         }
 
-        private List<Project> DerserializeSourceData()
+        private List<Project> DeserializeSourceData()
         {
             using (var reader = new StreamReader(Source.CreateStream()))
             using (var jsonReader = new JsonTextReader(reader))
