@@ -80,7 +80,7 @@ namespace Acquire.Reflex.Models
 		/// </summary>
 		public virtual void FillData(ImportCompoundDefinition compound, Dictionary<Type, object> parents)
 		{
-			ImportCompoundObject o = new ImportCompoundObject(compound);
+			ImportCompoundObject compoundObject = new ImportCompoundObject(compound);
 			Dictionary<PropertyInfo, ImportFieldAttribute> fields = GetImportProperties(GetType());
 			foreach (KeyValuePair<PropertyInfo, ImportFieldAttribute> field in fields)
 			{
@@ -99,9 +99,9 @@ namespace Acquire.Reflex.Models
 						value = ((Project)parents[typeof(Project)]).ProjectName;
 					}
 				}
-				AddColumn(o, value, field.Key, field.Value);
+				AddColumn(compoundObject, value, field.Key, field.Value);
 			}
-			o.Compound.AddValues(o);
+			compoundObject.Compound.AddValues(compoundObject);
 		}
 
 		protected void AddColumn(ImportCompoundObject importCompoundObject, object columnValue, PropertyInfo info, ImportFieldAttribute attribute)
