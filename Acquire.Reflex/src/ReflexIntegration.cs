@@ -54,9 +54,9 @@ namespace Acquire.Reflex
                 var responseStream = latestResponse.GetResponseStream();
                 if (responseStream == null)
                 {
-                    var invariant = FormattableString.Invariant($"No response when getting latest Reflex data from API.");
-                    AddLogEntry(dataAccessContext, invariant);
-                    throw new Exception(invariant);
+                    var noResponse = FormattableString.Invariant($"No response when getting latest Reflex data from API.");
+                    AddLogEntry(dataAccessContext, noResponse);
+                    throw new Exception(noResponse);
                 }
 
                 progressCallback?.Invoke("Reading response from the IMDEXHUB-IQ");
