@@ -292,9 +292,8 @@ namespace Acquire.Library.Logging
         [Conditional("DEBUG")]
         public void Debug(object message)
         {
-            // 16 is the value of TraceEventType.Verbose, so debug output needs at least one
-            // listener accepting verbose events.
-            if (maximumSeverity >= 16 && minimumPriority <= DebugPriority && maximumPriority >= DebugPriority)
+            // Debug output needs at least one listener accepting verbose events.
+            if (maximumSeverity >= (int)TraceEventType.Verbose && minimumPriority <= DebugPriority && maximumPriority >= DebugPriority)
             {
                 WriteEntry(message.ToString(), name, DebugPriority, TraceEventType.Verbose);
             }
@@ -303,7 +302,7 @@ namespace Acquire.Library.Logging
         [Conditional("DEBUG")]
         public void Debug(string messageFormat, params object[] args)
         {
-            if (maximumSeverity >= 16 && minimumPriority <= DebugPriority && maximumPriority >= DebugPriority)
+            if (maximumSeverity >= (int)TraceEventType.Verbose && minimumPriority <= DebugPriority && maximumPriority >= DebugPriority)
             {
                 // The formatted string goes through the object overload, so the level check runs
                 // twice.
@@ -313,7 +312,7 @@ namespace Acquire.Library.Logging
 
         public void TraceFinest(object message)
         {
-            if (minimumPriority <= FinestTracePriority && maximumPriority >= FinestTracePriority && maximumSeverity >= 16)
+            if (minimumPriority <= FinestTracePriority && maximumPriority >= FinestTracePriority && maximumSeverity >= (int)TraceEventType.Verbose)
             {
                 WriteEntry(message.ToString(), name, FinestTracePriority, TraceEventType.Verbose);
             }
@@ -321,7 +320,7 @@ namespace Acquire.Library.Logging
 
         public void TraceFinest(string messageFormat, params object[] args)
         {
-            if (minimumPriority <= FinestTracePriority && maximumPriority >= FinestTracePriority && maximumSeverity >= 16)
+            if (minimumPriority <= FinestTracePriority && maximumPriority >= FinestTracePriority && maximumSeverity >= (int)TraceEventType.Verbose)
             {
                 TraceFinest(GetFormattedString(CultureInfo.InvariantCulture, messageFormat, args));
             }
@@ -329,7 +328,7 @@ namespace Acquire.Library.Logging
 
         public void TraceFine(object message)
         {
-            if (minimumPriority <= FineTracePriority && maximumPriority >= FineTracePriority && maximumSeverity >= 16)
+            if (minimumPriority <= FineTracePriority && maximumPriority >= FineTracePriority && maximumSeverity >= (int)TraceEventType.Verbose)
             {
                 WriteEntry(message.ToString(), name, FineTracePriority, TraceEventType.Verbose);
             }
@@ -337,7 +336,7 @@ namespace Acquire.Library.Logging
 
         public void TraceFine(string messageFormat, params object[] args)
         {
-            if (minimumPriority <= FineTracePriority && maximumPriority >= FineTracePriority && maximumSeverity >= 16)
+            if (minimumPriority <= FineTracePriority && maximumPriority >= FineTracePriority && maximumSeverity >= (int)TraceEventType.Verbose)
             {
                 TraceFine(GetFormattedString(CultureInfo.InvariantCulture, messageFormat, args));
             }
@@ -345,7 +344,7 @@ namespace Acquire.Library.Logging
 
         public void Trace(object message)
         {
-            if (minimumPriority <= TracePriority && maximumPriority >= TracePriority && maximumSeverity >= 16)
+            if (minimumPriority <= TracePriority && maximumPriority >= TracePriority && maximumSeverity >= (int)TraceEventType.Verbose)
             {
                 WriteEntry(message.ToString(), name, TracePriority, TraceEventType.Verbose);
             }
@@ -353,7 +352,7 @@ namespace Acquire.Library.Logging
 
         public void Trace(string messageFormat, params object[] args)
         {
-            if (minimumPriority <= TracePriority && maximumPriority >= TracePriority && maximumSeverity >= 16)
+            if (minimumPriority <= TracePriority && maximumPriority >= TracePriority && maximumSeverity >= (int)TraceEventType.Verbose)
             {
                 Trace(GetFormattedString(CultureInfo.InvariantCulture, messageFormat, args));
             }
