@@ -610,7 +610,7 @@ namespace Acquire.Library.Xml
 
         public void Close()
         {
-            ((System.IDisposable)this).Dispose();
+            this.Dispose();
         }
 
         public void Dispose()
