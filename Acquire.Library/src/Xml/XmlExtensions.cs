@@ -29,13 +29,13 @@ namespace Acquire.Library.Xml
             // A null Encoding keeps the writer from choosing an output encoding, so the returned
             // text is built only from what the writer produces.
             settings.Encoding = null;
-            using (XmlWriter stm = new XmlWriter(settings, SerializationVersion.Default))
+            using (XmlWriter writer = new XmlWriter(settings, SerializationVersion.Default))
             {
                 // With inlineOnly true, which is the default, the writer's InlineOnly flag is set
                 // before any object is written; it must be set before WriteObject to take effect.
-                stm.InlineOnly = inlineOnly;
-                stm.WriteObject(xmlObject);
-                return stm.ToString();
+                writer.InlineOnly = inlineOnly;
+                writer.WriteObject(xmlObject);
+                return writer.ToString();
             }
         }
 
@@ -45,11 +45,11 @@ namespace Acquire.Library.Xml
             settings.Encoding = null;
             settings.Indent = formatted;
 
-            using (XmlWriter stm = new XmlWriter(settings, SerializationVersion.Default))
+            using (XmlWriter writer = new XmlWriter(settings, SerializationVersion.Default))
             {
-                stm.InlineOnly = inlineOnly;
-                stm.WriteObject(xmlObject);
-                return stm.ToString();
+                writer.InlineOnly = inlineOnly;
+                writer.WriteObject(xmlObject);
+                return writer.ToString();
             }
         }
 
