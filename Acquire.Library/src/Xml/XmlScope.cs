@@ -142,31 +142,31 @@ namespace Acquire.Library.Xml
         /// JSON is checked first. Text that is neither JSON nor XML returns null instead of
         /// throwing.
         /// </summary>
-        public IXmlObject Deserialize(string o, Type t)
+        public IXmlObject Deserialize(string text, Type type)
         {
-            if (IsJson(o))
+            if (IsJson(text))
             {
-                return this.FromJson(o, t);
+                return this.FromJson(text, type);
             }
 
-            if (IsXml(o))
+            if (IsXml(text))
             {
-                return this.FromXml(o, t);
+                return this.FromXml(text, type);
             }
 
             return null;
         }
 
-        public T Deserialize<T>(string o) where T : class, IXmlObject
+        public T Deserialize<T>(string text) where T : class, IXmlObject
         {
-            if (IsJson(o))
+            if (IsJson(text))
             {
-                return this.FromJson<T>(o);
+                return this.FromJson<T>(text);
             }
 
-            if (IsXml(o))
+            if (IsXml(text))
             {
-                return this.FromXml<T>(o);
+                return this.FromXml<T>(text);
             }
 
             return null;
