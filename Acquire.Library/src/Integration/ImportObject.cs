@@ -20,11 +20,11 @@ namespace Acquire.Library.Integration
         /// <summary>
         /// Called by various subclasses of <see cref="PropertyObjectType"/> to register themselves for serialisation support.
         /// </summary>
-        /// <param name="importSourceType">The type to register.</param>
-        public static void Register(PropertyObjectType importSourceType)
+        /// <param name="importObjectType">The type to register.</param>
+        public static void Register(PropertyObjectType importObjectType)
         {
             // Registering the same internal name again replaces the earlier type with no error.
-            ImportObjectTypes[importSourceType.InternalName] = importSourceType;
+            ImportObjectTypes[importObjectType.InternalName] = importObjectType;
         }
 
         /// <summary>
@@ -63,18 +63,18 @@ namespace Acquire.Library.Integration
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    var importSourceTypeName = xmlReader.LocalName;
+                    var importObjectTypeName = xmlReader.LocalName;
 
-                    if (ImportObjectTypes.TryGetValue(importSourceTypeName, out var importSourceType))
+                    if (ImportObjectTypes.TryGetValue(importObjectTypeName, out var importObjectType))
                     {
                         // A registered type that produces something other than an ImportObject is
                         // reported separately from an unknown name.
-                        if (importSourceType.FromXml(xmlReader, xmlScope) is ImportObject io)
-                            return io;
-                        throw new XmlException($"Could not deserialise import object of type \"{importSourceTypeName}\".");
+                        if (importObjectType.FromXml(xmlReader, xmlScope) is ImportObject importObject)
+                            return importObject;
+                        throw new XmlException($"Could not deserialise import object of type \"{importObjectTypeName}\".");
                     }
 
-                    throw new XmlException($"Unrecognised import object \"{importSourceTypeName}\".");
+                    throw new XmlException($"Unrecognised import object \"{importObjectTypeName}\".");
                 }
 
                 throw new XmlException("ImportObject structure invalid.");
