@@ -156,8 +156,8 @@ namespace Acquire.Library.Integration
 
                     if (ImportSourceTypes.TryGetValue(importSourceTypeName, out var importSourceType))
                     {
-                        if (importSourceType.FromXml(xmlReader, xmlScope) is ImportSource ic)
-                            return ic;
+                        if (importSourceType.FromXml(xmlReader, xmlScope) is ImportSource importSource)
+                            return importSource;
                         throw new XmlException($"Could not deserialise import source of type \"{importSourceTypeName}\".");
                     }
 
