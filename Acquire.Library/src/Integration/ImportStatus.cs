@@ -57,32 +57,32 @@ namespace Acquire.Library.Integration
             {
                 // The cast throws if the converter is handed any other type, because CanConvert
                 // accepts every type.
-                var po = (ImportStatus)value;
+                var status = (ImportStatus)value;
 
                 writer.WriteStartObject();
 
                 writer.WritePropertyName("Errors");
                 // The lists are serialised with a default serializer rather than the one passed
                 // in, so its settings do not apply to them.
-                JToken.FromObject(po.Errors).WriteTo(writer);
+                JToken.FromObject(status.Errors).WriteTo(writer);
 
                 writer.WritePropertyName("Added");
-                JToken.FromObject(po.Added).WriteTo(writer);
+                JToken.FromObject(status.Added).WriteTo(writer);
 
                 writer.WritePropertyName("Modified");
-                JToken.FromObject(po.Modified).WriteTo(writer);
+                JToken.FromObject(status.Modified).WriteTo(writer);
 
                 writer.WritePropertyName("Skipped");
-                JToken.FromObject(po.Skipped).WriteTo(writer);
+                JToken.FromObject(status.Skipped).WriteTo(writer);
 
                 writer.WritePropertyName("HasBeenCommitted");
-                writer.WriteValue(po.HasBeenCommitted);
+                writer.WriteValue(status.HasBeenCommitted);
 
                 writer.WritePropertyName("ProcessedCount");
-                writer.WriteValue(po.ProcessedCount);
+                writer.WriteValue(status.ProcessedCount);
 
                 writer.WritePropertyName("TotalCount");
-                writer.WriteValue(po.TotalCount);
+                writer.WriteValue(status.TotalCount);
 
 
                 // CompoundObjects is always written as an empty object.
