@@ -225,13 +225,13 @@ namespace Acquire.Library.Serialization
 
         public override string GetAttribute(int i)
         {
-            int i2 = this.current + i;
-            if (i2 >= this.end || this.names[i2] == null)
+            int position = this.current + i;
+            if (position >= this.end || this.names[position] == null)
             {
                 throw new ArgumentOutOfRangeException(nameof(i));
             }
 
-            return this.values[i2] == null ? null : ToXmlText(this.values[i2]);
+            return this.values[position] == null ? null : ToXmlText(this.values[position]);
         }
 
         public override bool MoveToAttribute(string name)
