@@ -1,7 +1,7 @@
 namespace Galsavex.Library.Transformation
 {
 	/// <summary>
-	/// A transformation command. The first commit runs none, so it declares no members.
+	/// A transformation command. Nothing in this project runs one, so it declares no members.
 	/// </summary>
 	public interface ICommand
 	{

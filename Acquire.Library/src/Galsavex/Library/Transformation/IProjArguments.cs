@@ -1,7 +1,7 @@
 namespace Galsavex.Library.Transformation
 {
 	/// <summary>
-	/// The settings a command hands to its executable. The first commit reads none of them.
+	/// The settings a command hands to its executable. Nothing in this project reads any of them.
 	/// </summary>
 	public interface IProjArguments
 	{
