@@ -60,8 +60,8 @@ namespace Acquire.Library.Integration.Text
 
                     if (TextLocationTypes.TryGetValue(textLocationTypeName, out var textLocationType))
                     {
-                        if (textLocationType.FromXml(xmlReader, xmlScope) is TextLocation tl)
-                            return tl;
+                        if (textLocationType.FromXml(xmlReader, xmlScope) is TextLocation textLocation)
+                            return textLocation;
                         throw new XmlException($"Could not deserialise text location of type \"{textLocationTypeName}\".");
                     }
 
