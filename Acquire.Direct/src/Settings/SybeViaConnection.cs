@@ -453,8 +453,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrFieldType = MarshalAcquireData.CreatePtrToHWordArray();
             
             AcqInterfaceNativeMethods.AcqHGetCollarFieldDefinitions(sybeViaHandle, ptrFields, ptrCharacteristics, ptrPrecision, ptrFieldType);
-            IField[] f = FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision);
-            return f;
+            return FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision);
         }
 
         /// <summary>
@@ -471,8 +470,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrFieldType = MarshalAcquireData.CreatePtrToHWordArray();
 
             AcqInterfaceNativeMethods.AcqHGetSurveyFieldDefinitions(sybeViaHandle, ptrFields, ptrCharacteristics, ptrPrecision, ptrFieldType);
-            IField[] f = FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision);
-            return f;
+            return FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision);
         }
 
         /// <summary>
@@ -490,8 +488,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrAssayCodes = MarshalAcquireData.CreatePtrToAssayCodes();
 
             AcqInterfaceNativeMethods.AcqHGetPageAssayFieldDefinitions(sybeViaHandle, page, ptrFields, ptrAssayCodes);
-            IAssayField[] f = FieldDefinitions.GetAssayFields(ptrAssayCodes);
-            return f;
+            return FieldDefinitions.GetAssayFields(ptrAssayCodes);
         }
 
         /// <summary>
@@ -509,8 +506,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrFieldType = MarshalAcquireData.CreatePtrToHWordArray();
 
             AcqInterfaceNativeMethods.AcqHGetPageGeologyFieldDefinitions(sybeViaHandle, page, ptrFields, ptrCharacteristics, ptrPrecision, ptrFieldType);
-            IField[] f = FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision);
-            return f;
+            return FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision);
         }
 
         /// <summary>
@@ -535,8 +531,7 @@ namespace Acquire.Direct.Settings
             AcqInterfaceNativeMethods.AcqHGetGeophysicsFieldDefinitions(sybeViaHandle, stream, page, ptrFields, 
                 ptrCharacteristics, ptrPrecision, ptrFieldType, ptrUnits);
 
-            IField[] f = FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision, ptrUnits);
-            return f;
+            return FieldDefinitions.GetFields(fields, ptrFieldType, ptrCharacteristics, ptrPrecision, ptrUnits);
         }
 
         /// <summary>
