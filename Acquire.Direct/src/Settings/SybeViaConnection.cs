@@ -608,12 +608,12 @@ namespace Acquire.Direct.Settings
                     MarshalAcquireData.AllocatePointerToStructure(collar.AcqDirectFieldSettings));
             }
 
-            // eqID is the position in AssaySettings. It must follow the same order
+            // pageIndex is the position in AssaySettings. It must follow the same order
             // GetCurrentOptions uses, where the same index reads these flags back.
-            int eqID = 0;
+            int pageIndex = 0;
             foreach (IAssaySettings assay in OptionsEx.AssaySettings)
             {
-                AcqInterfaceNativeMethods.AcqHSetLoadingAssayFieldsWithData(sybeViaHandle, eqID++,
+                AcqInterfaceNativeMethods.AcqHSetLoadingAssayFieldsWithData(sybeViaHandle, pageIndex++,
                     assay.IsLoadingAllUsedAssayItems ? 1 : 0, assay.IsLoadingSelectedFieldsWithData ? 1 : 0);
             }
         }
@@ -907,50 +907,50 @@ namespace Acquire.Direct.Settings
             }
 
             // need at least one assay set for selection
-            int eqID = 0;
-            // eqID is the zero based page index passed to the native calls. It counts every entry,
+            int pageIndex = 0;
+            // pageIndex is zero based and passed to the native calls. It counts every entry,
             // including those that are not AssaySettings, so positions stay aligned with the
             // native pages.
             foreach (IAssaySettings x in selection.AssaySettings)
             {
                 IntPtr ptrFields = MarshalAcquireData.CreatePtrToHStringArray();
-                AcqInterfaceNativeMethods.AcqHGetPageAssayFunctionFields(sybeViaHandle, eqID, ptrFields);
+                AcqInterfaceNativeMethods.AcqHGetPageAssayFunctionFields(sybeViaHandle, pageIndex, ptrFields);
 
                 AssaySettings assay = x as AssaySettings;
                 if (assay != null)
                 {
-                    IAssayField[] fields = GetAssayFieldDefinitions(MarshalAcquireData.GetFromHStringArray(ptrFields), eqID);
+                    IAssayField[] fields = GetAssayFieldDefinitions(MarshalAcquireData.GetFromHStringArray(ptrFields), pageIndex);
                     assay.SetData(this, fields);
-                    assay.IsLoadingAllUsedAssayItems = AcqInterfaceNativeMethods.AcqHIsLoadingAllAssayFieldsWithData(sybeViaHandle, eqID) != 0;
-                    assay.IsLoadingSelectedFieldsWithData = AcqInterfaceNativeMethods.AcqHIsLoadingSelectedAssayFieldsWithData(sybeViaHandle, eqID) != 0;
+                    assay.IsLoadingAllUsedAssayItems = AcqInterfaceNativeMethods.AcqHIsLoadingAllAssayFieldsWithData(sybeViaHandle, pageIndex) != 0;
+                    assay.IsLoadingSelectedFieldsWithData = AcqInterfaceNativeMethods.AcqHIsLoadingSelectedAssayFieldsWithData(sybeViaHandle, pageIndex) != 0;
                     // Used fields are only fetched when one of the two loading flags is on.
                     // Otherwise SetUsedFields is not called for this assay.
                     if (assay.IsLoadingAllUsedAssayItems || assay.IsLoadingSelectedFieldsWithData)
                     {
                         IntPtr ptrAssayItems = MarshalAcquireData.CreatePtrToHStringArray();
-                        AcqInterfaceNativeMethods.AcqHGetSelectedAssayItems(sybeViaHandle, eqID, ptrAssayItems);
-                        fields = GetAssayFieldDefinitions(MarshalAcquireData.GetFromHStringArray(ptrAssayItems), eqID);
+                        AcqInterfaceNativeMethods.AcqHGetSelectedAssayItems(sybeViaHandle, pageIndex, ptrAssayItems);
+                        fields = GetAssayFieldDefinitions(MarshalAcquireData.GetFromHStringArray(ptrAssayItems), pageIndex);
                         assay.SetUsedFields(fields);
                     }
                 }
 
-                eqID++;
+                pageIndex++;
             }
 
             // need at least one geology set for selection
-            eqID = 0;
+            pageIndex = 0;
             foreach (IGeologySettings x in selection.Geology)
             {
                 IntPtr ptrFields = MarshalAcquireData.CreatePtrToHStringArray();
-                AcqInterfaceNativeMethods.AcqHGetGeologyFunctionFields(sybeViaHandle, eqID, ptrFields);
+                AcqInterfaceNativeMethods.AcqHGetGeologyFunctionFields(sybeViaHandle, pageIndex, ptrFields);
 
                 GeologySettings geo = x as GeologySettings;
                 if (geo != null)
                 {
-                    geo.SetData(this, GetGeologyFieldDefinitions(MarshalAcquireData.GetFromHStringArray(ptrFields), eqID));
+                    geo.SetData(this, GetGeologyFieldDefinitions(MarshalAcquireData.GetFromHStringArray(ptrFields), pageIndex));
                 }
 
-                eqID++;
+                pageIndex++;
             }
 
             if (selection.Survey as SurveySettings != null)
