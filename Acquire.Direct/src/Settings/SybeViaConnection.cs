@@ -911,12 +911,12 @@ namespace Acquire.Direct.Settings
             // pageIndex is zero based and passed to the native calls. It counts every entry,
             // including those that are not AssaySettings, so positions stay aligned with the
             // native pages.
-            foreach (IAssaySettings x in selection.AssaySettings)
+            foreach (IAssaySettings assaySettings in selection.AssaySettings)
             {
                 IntPtr ptrFields = MarshalAcquireData.CreatePtrToHStringArray();
                 AcqInterfaceNativeMethods.AcqHGetPageAssayFunctionFields(sybeViaHandle, pageIndex, ptrFields);
 
-                AssaySettings assay = x as AssaySettings;
+                AssaySettings assay = assaySettings as AssaySettings;
                 if (assay != null)
                 {
                     IAssayField[] fields = GetAssayFieldDefinitions(MarshalAcquireData.GetFromHStringArray(ptrFields), pageIndex);
@@ -939,12 +939,12 @@ namespace Acquire.Direct.Settings
 
             // need at least one geology set for selection
             pageIndex = 0;
-            foreach (IGeologySettings x in selection.Geology)
+            foreach (IGeologySettings geologySettings in selection.Geology)
             {
                 IntPtr ptrFields = MarshalAcquireData.CreatePtrToHStringArray();
                 AcqInterfaceNativeMethods.AcqHGetGeologyFunctionFields(sybeViaHandle, pageIndex, ptrFields);
 
-                GeologySettings geo = x as GeologySettings;
+                GeologySettings geo = geologySettings as GeologySettings;
                 if (geo != null)
                 {
                     geo.SetData(this, GetGeologyFieldDefinitions(MarshalAcquireData.GetFromHStringArray(ptrFields), pageIndex));
@@ -965,16 +965,16 @@ namespace Acquire.Direct.Settings
             // Geophysics is read as streams of pages. instream and page are the same indexes that
             // GetGeophysicsFieldDefinitions passes on.
             int instream = 0;
-            foreach (IGeophysicsStreamSettings g in selection.Geophysics)
+            foreach (IGeophysicsStreamSettings streamSettings in selection.Geophysics)
             {
                 int page = 0;
-                foreach (IGeophysicsSettings e in g.Pages)
+                foreach (IGeophysicsSettings pageSettings in streamSettings.Pages)
                 {
                     IntPtr ptrGeoFields = MarshalAcquireData.CreatePtrToHStringArray();
                     IntPtr ptrEqFields = MarshalAcquireData.CreatePtrToHStringArray();
                     AcqInterfaceNativeMethods.AcqHGetGeophysicsFunctionFields(sybeViaHandle, instream, page, ptrGeoFields, ptrEqFields);
 
-                    GeophysicsSettings s = e as GeophysicsSettings;
+                    GeophysicsSettings s = pageSettings as GeophysicsSettings;
                     if (s != null)
                     {
                         s.SetData(this, GetGeophysicsFieldDefinitions(MarshalAcquireData.GetFromHStringArray(ptrEqFields), instream, page));
