@@ -880,7 +880,7 @@ namespace Acquire.Direct.Settings
             IntPtr ptrGeophysics = IntPtr.Zero;
             AcqGeophysParam geophysics = null;
             // Geophysics options are read only when enabled. The pointer is kept so it can be
-            // released at 906.
+            // released at the end of this method.
             if (IsGeophysicsEnabled)
             {
                 ptrGeophysics = AcqInterfaceNativeMethods.AcqHGetGeophysicsOptions(sybeViaHandle);
@@ -995,8 +995,8 @@ namespace Acquire.Direct.Settings
                     s.SetData((AcqDirectDefinitions.AcqSpatialSettings)Marshal.PtrToStructure(
                         ptrSpatial, typeof(AcqDirectDefinitions.AcqSpatialSettings)));
 
-                    // Options is safe from recursion here only because selection was assigned at
-                    // 798, so the getter does not call GetCurrentOptions again. Both lookups use
+                    // Options is safe from recursion here only because selection was assigned
+                    // above, so the getter does not call GetCurrentOptions again. Both lookups use
                     // the destination grid name just read by SetData.
                     s.DestinationGrid.EsriDefinition = Marshal.PtrToStringAnsi(AcqInterfaceNativeMethods.AcqHGetGridEsriString(sybeViaHandle,
                         Options.SpatialSelection.DestinationGrid.GridName));
@@ -1010,7 +1010,7 @@ namespace Acquire.Direct.Settings
             if (ptrGeophysics != IntPtr.Zero)
                 AcqInterfaceNativeMethods.AcqHDeleteGeophysicsOptions(sybeViaHandle, ptrGeophysics);
 
-            // Releases the struct read at 787. Nothing may read from opt or s4.Params after this
+            // Releases the struct read at the start. Nothing may read from opt or s4.Params after this
             // line.
             AcqInterfaceNativeMethods.AcqHDeleteSettingStruct4(opt);
 
