@@ -120,7 +120,7 @@ namespace Acquire.Direct.Settings
         /// Returns a fresh array on each call, so callers cannot alter the stored polygon through
         /// it.
         /// </summary>
-        internal Coordinate[] PolygonCooridnates
+        internal Coordinate[] PolygonCoordinates
         {
             get
             {

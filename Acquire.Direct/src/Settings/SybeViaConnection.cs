@@ -575,7 +575,7 @@ namespace Acquire.Direct.Settings
                 int cnt = spatial.PolygonData.Count();
                 if (cnt > 0)
                 {
-                    IntPtr ptrPoints = MarshalAcquireData.MarshalArray<Data.Coordinate, AcqDirectDefinitions.AcqXCoordType>(spatial.PolygonCooridnates);
+                    IntPtr ptrPoints = MarshalAcquireData.MarshalArray<Data.Coordinate, AcqDirectDefinitions.AcqXCoordType>(spatial.PolygonCoordinates);
                     AcqInterfaceNativeMethods.AcqHSetLimitPolygon(sybeViaHandle, cnt, ptrPoints);
                 }
             }
