@@ -144,13 +144,13 @@ namespace Acquire.Direct.Settings
             if(settings.DestinationGrid != System.IntPtr.Zero)
                 destinationGrid.SetData((AcqGridDefinition)Marshal.PtrToStructure(settings.DestinationGrid, typeof(AcqGridDefinition)));
             
-            UseGridAutoRank = settings.AutoRankGrids != 0 ? true : false;
-            LimitByGeometry = settings.LimitByGeometry != 0 ? true : false;
-            IncludeGeometrySelection = settings.IncludeGeometrySelection != 0 ? true : false;
+            UseGridAutoRank = settings.AutoRankGrids != 0;
+            LimitByGeometry = settings.LimitByGeometry != 0;
+            IncludeGeometrySelection = settings.IncludeGeometrySelection != 0;
 
             // The selected grids and the geometry filter operations replace the current arrays
             // through the out parameters instead of being appended.
-            MarshalAcquireData.MarshalPtrToStructureArray<GridCoordinateSets, AcqGridInput>((uint)settings.NumGridsSelected, settings.GridsSelected, out selectedCoordinateSets);
+            MarshalAcquireData.MarshalPtrToStructureArray<GridCoordinateSets, AcqGridInput>(settings.NumGridsSelected, settings.GridsSelected, out selectedCoordinateSets);
             coordinateRange.SetData((AcqGeographicRange)Marshal.PtrToStructure(settings.GeogrRange, typeof(AcqGeographicRange)));
 
             // Assigning through the property also sets dataSet. Line 138 sets it again regardless.
@@ -158,7 +158,7 @@ namespace Acquire.Direct.Settings
             FileGeometryType = settings.GeometryType.GetGeometryType();
             GeometryGridName = settings.GeometryGrid;
 
-            MarshalAcquireData.MarshalPtrToStructureArray<GeometryOperation, AcqGeometryFilterOperation>((uint)settings.NumFilterSelections, settings.GeomSelectionFilter, out geometryOperation);
+            MarshalAcquireData.MarshalPtrToStructureArray<GeometryOperation, AcqGeometryFilterOperation>(settings.NumFilterSelections, settings.GeomSelectionFilter, out geometryOperation);
             dataSet = true;
         }
 
