@@ -153,7 +153,7 @@ namespace Acquire.Direct.Settings
             MarshalAcquireData.MarshalPtrToStructureArray<GridCoordinateSets, AcqGridInput>(settings.NumGridsSelected, settings.GridsSelected, out selectedCoordinateSets);
             coordinateRange.SetData((AcqGeographicRange)Marshal.PtrToStructure(settings.GeogrRange, typeof(AcqGeographicRange)));
 
-            // Assigning through the property also sets dataSet. Line 138 sets it again regardless.
+            // Assigning through the property also sets dataSet. The last line sets it again regardless.
             GeometryFile = settings.GeometryFile;
             FileGeometryType = settings.GeometryType.GetGeometryType();
             GeometryGridName = settings.GeometryGrid;
