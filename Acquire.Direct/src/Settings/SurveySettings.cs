@@ -127,15 +127,15 @@ namespace Acquire.Direct.Settings
             // SampleSplitInterval and Priority can all come back as null.
             Interval = acqData.SurveyInterval.NumericValue();
             SampleSplitInterval = acqData.SampleSplitInterval.NumericValue();
-            UsePriority = acqData.UseSurveyPriority != 0 ? true : false;
-            InvertDip = acqData.InvertDip != 0 ? true : false; ;
+            UsePriority = acqData.UseSurveyPriority != 0;
+            InvertDip = acqData.InvertDip != 0;
             Priority = acqData.SurveyPriority.NumericValue();
-            UseCollarFieldToDesurvey = acqData.UseCollarFieldToDesurvey != 0 ? true : false; ;
+            UseCollarFieldToDesurvey = acqData.UseCollarFieldToDesurvey != 0;
             CollarDesurveyFieldName = acqData.CollarDesurveyField;
-            DesurveyWithAssays = acqData.DesurveyWithAssays != 0 ? true : false; ;
+            DesurveyWithAssays = acqData.DesurveyWithAssays != 0;
 
-            SplitSampleIntervals = acqParams.SplitSampleIntervals != 0 ? true : false; ;
-            SplitGeologyIntervals = acqParams.SplitGeologyIntervals != 0 ? true : false;
+            SplitSampleIntervals = acqParams.SplitSampleIntervals != 0;
+            SplitGeologyIntervals = acqParams.SplitGeologyIntervals != 0;
         }
 
         /// <summary>
