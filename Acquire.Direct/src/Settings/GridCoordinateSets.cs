@@ -30,7 +30,7 @@ namespace Acquire.Direct.Settings
         internal void SetData(AcqDirectDefinitions.AcqGridInput data)
         {
             GridName = data.GridName;
-            coordinateSets = MarshalAcquireData.MarshalStringArray((uint)data.NumCoordinateSets, data.CoordinateSets);
+            coordinateSets = MarshalAcquireData.MarshalStringArray(data.NumCoordinateSets, data.CoordinateSets);
         }
 
         /// <summary>
