@@ -48,10 +48,10 @@ namespace Acquire.Direct.Settings
         {
             if (data is AcqDirectDefinitions.AcqGridInput)
             {
-                AcqDirectDefinitions.AcqGridInput temp = data as AcqDirectDefinitions.AcqGridInput;
-                temp.GridName = GridName;
+                AcqDirectDefinitions.AcqGridInput gridInput = data as AcqDirectDefinitions.AcqGridInput;
+                gridInput.GridName = GridName;
                 // CopyToPointer sets both the pointer and the count, so the two always match.
-                temp.CoordinateSets = MarshalAcquireData.CopyToPointer(coordinateSets, out temp.NumCoordinateSets);
+                gridInput.CoordinateSets = MarshalAcquireData.CopyToPointer(coordinateSets, out gridInput.NumCoordinateSets);
             }
         }
         #endregion
