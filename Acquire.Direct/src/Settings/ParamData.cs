@@ -40,12 +40,12 @@ namespace Acquire.Direct.Settings
         {
             get
             {
-                AcqDirectParam acqGrid = new AcqDirectParam();
+                AcqDirectParam acqParam = new AcqDirectParam();
 
                 // CopyToPointer sets Size to match the copied byte count.
-                acqGrid.Params = MarshalAcquireData.CopyToPointer(data.ToArray(), out acqGrid.Size);
+                acqParam.Params = MarshalAcquireData.CopyToPointer(data.ToArray(), out acqParam.Size);
 
-                return acqGrid;
+                return acqParam;
             }
         }
 
