@@ -384,7 +384,7 @@ namespace Acquire.Direct.Marshaling
             where acqType : IAcqBase, new()
         {
             // Signed-count variant for native functions whose count parameter is an int.
-            numElements = (int)array.Length;
+            numElements = array.Length;
             return MarshalArray<T, acqType>(array);
         }
 
