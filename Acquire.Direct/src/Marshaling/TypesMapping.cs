@@ -18,9 +18,9 @@ namespace Acquire.Direct.Marshaling
         internal static DateTime GetTimeFromAcqDirectTime(int acqTime)
         {
             DateTime initialTime = new DateTime(1970, 1, 1, 0, 0, 0);
-            // The cast to long happens before the multiply, so large second counts do not overflow
-            // int arithmetic.
-            return initialTime.AddTicks(acqTime * (long)10000000);
+            // TicksPerSecond is a long, so the multiply is done in long and large second counts do
+            // not overflow int arithmetic.
+            return initialTime.AddTicks(acqTime * TimeSpan.TicksPerSecond);
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Acquire.Direct.Marshaling
         internal static int GetAcqDirectTime(DateTime dateTime)
         {
             DateTime initialTime = new DateTime(1970, 1, 1, 0, 0, 0);
-            return (int)((dateTime.Ticks - initialTime.Ticks) /  (long)10000000);
+            return (int)((dateTime.Ticks - initialTime.Ticks) /  TimeSpan.TicksPerSecond);
         }
 
         internal static DesurveyMethod GetDesurveyMethod(this AcqDesurveyMethod acqMethod)
