@@ -15,7 +15,7 @@ namespace Acquire.Direct.Definitions
         /// Create a list of field definitions.
         /// </summary>
         /// <param name="fieldNames">Array of short hand names.</param>
-        /// <param name="ptrToTypes">Pointer to the unmanaged array of the field types.<see cref="AcqFieldType"/></param>
+        /// <param name="ptrToTypes">Pointer to the unmanaged array of the field types.<see cref="AcqType"/></param>
         /// <param name="ptrToLengths">Pointer to the unmanaged array of the field lengths. * Uses -1 for unknown length.</param>
         /// <param name="ptrToPrecisions">Pointer to the unmanaged array of field precisions.  * Uses -1 for inherent precision, 1000 for unknown precision.</param>
         /// <returns>Legacy Array of fields</returns>
