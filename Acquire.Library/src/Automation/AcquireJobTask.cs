@@ -322,21 +322,21 @@ namespace Acquire.Library.Automation
                 //// Could not determine whether or not the task was successful.
                 //// Exit code for checking tasks are made up of two shorts concatenated to make up an integer.
 
-                var first = (short)((exitCode & unchecked((int)0xFFFF0000)) >> 16);
+                var warningCode = (short)((exitCode & unchecked((int)0xFFFF0000)) >> 16);
 
-                var second = (short)(exitCode & 0xFFFF);
+                var errorCode = (short)(exitCode & 0xFFFF);
 
                 // A high-half warning is recorded but does not stop the run. A low-half error
                 // throws after the warning has been buffered.
-                if (first != 0)
+                if (warningCode != 0)
                 {
-                    warningsBuffer.Add(GetAcquireExitCodeDescription(first, taskId, detailsBuffer));
+                    warningsBuffer.Add(GetAcquireExitCodeDescription(warningCode, taskId, detailsBuffer));
                 }
 
-                if (second != 0)
+                if (errorCode != 0)
                 {
                     throw new InvalidOperationException(
-                        GetAcquireExitCodeDescription(second, taskId, detailsBuffer));
+                        GetAcquireExitCodeDescription(errorCode, taskId, detailsBuffer));
                 }
             }
         }
@@ -431,12 +431,12 @@ namespace Acquire.Library.Automation
             {
                 try
                 {
-                    var acquirePath = Path.GetTempPath() +
+                    var errorFilePath = Path.GetTempPath() +
                              @"AcquireAutomationError." +
 
                                       (taskId.HasValue ? taskId.Value.ToString() : "-1");
 
-                    var file = File.OpenText(acquirePath);
+                    var file = File.OpenText(errorFilePath);
 
                     var fileContents = file.ReadToEnd();
 
@@ -447,7 +447,7 @@ namespace Acquire.Library.Automation
                         detailsBuffer.Add(fileContents);
                     }
 
-                    File.Delete(acquirePath);
+                    File.Delete(errorFilePath);
                 }
                 catch (Exception)
                 {
