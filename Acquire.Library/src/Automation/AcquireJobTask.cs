@@ -250,9 +250,9 @@ namespace Acquire.Library.Automation
                 const string AcquireRegistryPath = @"acQuire.Package.File\shell\open\command";
                 // The 32-bit registry view is forced, so the lookup finds the client's keys from a
                 // 64-bit host as well.
-                using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry32))
+                using (var hkcr = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry32))
                 {
-                    using (var regKeyAcquireInstall = hklm.OpenSubKey(AcquireRegistryPath, false))
+                    using (var regKeyAcquireInstall = hkcr.OpenSubKey(AcquireRegistryPath, false))
                     {
                         var path = (string)regKeyAcquireInstall?.GetValue(string.Empty);
                         if (path != null && path.IndexOf(subPath, StringComparison.OrdinalIgnoreCase) >= 0)
