@@ -299,11 +299,11 @@ namespace Acquire.Library.Automation
                 {
                     // FromDataRow returns null for unreadable rows. Those are left in place and
                     // not cleaned up here.
-                    var list = FromDataRow(run, dataProvider);
-                    if (list != null)
+                    var abortedRun = FromDataRow(run, dataProvider);
+                    if (abortedRun != null)
                     {
-                        list.Status = Job.Status.Cancelled;
-                        foreach (var taskRun in list.TaskRuns)
+                        abortedRun.Status = Job.Status.Cancelled;
+                        foreach (var taskRun in abortedRun.TaskRuns)
                         {
                             if (taskRun.Status == AcquireJobTask.Status.Running)
                             {
@@ -313,8 +313,8 @@ namespace Acquire.Library.Automation
                         }
                         // Saved first, since EndRun reloads the run from the database before
                         // logging it.
-                        list.Save();
-                        list.EndRun();
+                        abortedRun.Save();
+                        abortedRun.EndRun();
                     }
                 }
 
