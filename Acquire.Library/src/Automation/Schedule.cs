@@ -54,32 +54,32 @@ namespace Acquire.Library.Automation {
 
 			// Times are stored as integers in the form hours*10000 + minutes*100 + seconds, so
 			// 93015 is 09:30:15.
-			var startTimeInInt = ToTime(DatabaseAccess.GetIntFromObject(datarow["ACTIVESTARTTIME"]));
+			var activeStartTime = ToTime(DatabaseAccess.GetIntFromObject(datarow["ACTIVESTARTTIME"]));
 			var endTimeObj = datarow["ACTIVEENDTIME"];
 			// A null end-time column means the active window has no end within the day, so
 			// Duration stays null.
-			var endTimeInInt = endTimeObj != null ? (TimeSpan?) ToTime(DatabaseAccess.GetIntFromObject(endTimeObj)) : null;
+			var activeEndTime = endTimeObj != null ? (TimeSpan?) ToTime(DatabaseAccess.GetIntFromObject(endTimeObj)) : null;
 			var endDateObj = datarow["ACTIVEENDDATE"];
 			// A null end-date column means the schedule runs indefinitely.
-			var endDateInInt = endDateObj != null ? (DateTime?) ToDate(DatabaseAccess.GetIntFromObject(endDateObj)) : null;
+			var activeEndDate = endDateObj != null ? (DateTime?) ToDate(DatabaseAccess.GetIntFromObject(endDateObj)) : null;
 			TimeSpan? calcDuration;
 
 			// Only an end time is stored, so the duration is derived from it. An end time earlier
 			// than the start time is read as falling on the next day.
-			if (endTimeInInt == null)
+			if (activeEndTime == null)
 				calcDuration = null;
-			else if (endTimeInInt < startTimeInInt) {
+			else if (activeEndTime < activeStartTime) {
 				// End time falls on the next occurrence of this schedule
-				var timeUntilMidnight = OneDay - startTimeInInt;
+				var timeUntilMidnight = OneDay - activeStartTime;
 				// For example, a start of 22:00 and an end of 02:00 gives 2h until midnight plus
 				// 2h, a duration of 4h.
-				calcDuration = timeUntilMidnight + endTimeInInt;
+				calcDuration = timeUntilMidnight + activeEndTime;
 			} else
-				calcDuration = endTimeInInt - startTimeInInt;
+				calcDuration = activeEndTime - activeStartTime;
 
 			StartDate = ToDate(DatabaseAccess.GetIntFromObject(datarow["ACTIVESTARTDATE"]));
-			EndDate = endDateInInt;
-			StartTime = startTimeInInt;
+			EndDate = activeEndDate;
+			StartTime = activeStartTime;
 			Duration = calcDuration;
 
 			// A null sub-day type is read as once per day.
