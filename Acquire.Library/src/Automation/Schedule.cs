@@ -373,9 +373,9 @@ namespace Acquire.Library.Automation {
 					else if (oneDayInterval) {
 						// For example, a start of 20:00 and a duration of 6h lasts until 02:00, so
 						// times before 02:00 belong to yesterday's run.
-						if (StartTime + Duration >= TimeSpan.FromDays(1)) {
+						if (StartTime + Duration >= OneDay) {
 							// The duration spans multiple days, so we have to check both days.
-							if (startTime + Duration - TimeSpan.FromDays(1) > dateTime.TimeOfDay)
+							if (startTime + Duration - OneDay > dateTime.TimeOfDay)
 								return true;
 							return dateTime.TimeOfDay >= StartTime;
 						}
@@ -598,7 +598,7 @@ namespace Acquire.Library.Automation {
 			var subDayInterval = GetSubDayInterval();
 			// The search starts one day back so that a run begun yesterday that is still inside
 			// its window can be found. Seconds of StartTime are not used.
-			var nextRunStartTime = now.Date.AddHours(StartTime.Hours).AddMinutes(StartTime.Minutes).Subtract(new TimeSpan(1, 0, 0, 0));
+			var nextRunStartTime = now.Date.AddHours(StartTime.Hours).AddMinutes(StartTime.Minutes).Subtract(OneDay);
 			var hardEndTime = GetHardEndTime();
 			DateTime? hardEndOfNextRunTime = null;
 			if (Duration != null)
