@@ -401,15 +401,15 @@ namespace Acquire.Library.Automation {
 							possibleStartTimes.Add(yesterdayStart);
 					}
 					// Searching from midnight returns the first run that starts today or later.
-					var withThisTimeAdded = CalculateNextRunForDaysOfWeek(dateTime.Date);
-					if (withThisTimeAdded != null)
-						possibleStartTimes.Add(withThisTimeAdded);
+					var nextRunFromMidnight = CalculateNextRunForDaysOfWeek(dateTime.Date);
+					if (nextRunFromMidnight != null)
+						possibleStartTimes.Add(nextRunFromMidnight);
 					return SpansPointInTime(possibleStartTimes, dateTime);
 				case RecurrenceType.DayOfMonth:
-					var yesterdaysDate = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day);
+					var givenDate = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day);
 					// The search starts from the day before the given date so that a run already
 					// in progress is still returned.
-					var yesterdayRunTime = CalculateNextRunForDayOfMonth(yesterdaysDate.AddDays(-1));
+					var yesterdayRunTime = CalculateNextRunForDayOfMonth(givenDate.AddDays(-1));
 					return yesterdayRunTime != null && dateTime >= yesterdayRunTime.Start && dateTime < yesterdayRunTime.End;
 				case RecurrenceType.RelativeToStartOfMonth:
 					// Every matching run in the previous, current and next month is listed, so a
