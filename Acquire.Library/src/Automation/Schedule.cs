@@ -282,11 +282,7 @@ namespace Acquire.Library.Automation {
 			// With no duration, the schedule stays active through the whole of EndDate, up to the
 			// following midnight.
 			if (Duration == null) {
-				var end = EndDate;
-				if (end == null)
-					return null;
-				var date = end.Value;
-				return date.Date.AddDays(1);
+				return EndDate.Value.Date.AddDays(1);
 			}
 			// Calculate the time from the end date and start time - which is the start time of the last possible schedule - and add the duration.  
 			// This will equal the last time this schedule should start a job.
