@@ -93,13 +93,13 @@ namespace Acquire.Library.Mail
             // enabled; it affects every connection in the process, not only mail.
             ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-            using (var fromMail = new SmtpClient(mailServerConfiguration.MailServerName))
+            using (var smtpClient = new SmtpClient(mailServerConfiguration.MailServerName))
             {
-                fromMail.EnableSsl = mailServerConfiguration.MailServerUseSsl;
+                smtpClient.EnableSsl = mailServerConfiguration.MailServerUseSsl;
                 // With no port, SmtpClient keeps its own default port.
                 if (mailServerConfiguration.MailServerPort != null)
                 {
-                    fromMail.Port = mailServerConfiguration.MailServerPort.Value;
+                    smtpClient.Port = mailServerConfiguration.MailServerPort.Value;
                 }
 
                 // Credentials are set only when both user name and password are present; with
@@ -107,7 +107,7 @@ namespace Acquire.Library.Mail
                 if (!string.IsNullOrWhiteSpace(mailServerConfiguration.MailServerUserName)
                     && !string.IsNullOrWhiteSpace(mailServerConfiguration.MailServerPassword))
                 {
-                    fromMail.Credentials =
+                    smtpClient.Credentials =
                         new NetworkCredential(
                             mailServerConfiguration.MailServerUserName,
                             mailServerConfiguration.MailServerPassword);
@@ -142,7 +142,7 @@ namespace Acquire.Library.Mail
 
                 // Send is synchronous and throws on failure; callers such as MailQueue catch and
                 // log per message.
-                fromMail.Send(message);
+                smtpClient.Send(message);
             }
         }
 
