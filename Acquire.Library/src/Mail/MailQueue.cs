@@ -172,13 +172,13 @@ namespace Acquire.Library.Mail
                 throw new InvalidOperationException("Can't serialize without ID.");
             }
 
-            var cTag = jobId != null ? "JobRun" : "DataCaching";
-            var aTag = jobId != null ? "JobId" : "CacheGroupId";
-            var cId = jobId ?? cacheGroupId;
+            var elementName = jobId != null ? "JobRun" : "DataCaching";
+            var idAttributeName = jobId != null ? "JobId" : "CacheGroupId";
+            var id = jobId ?? cacheGroupId;
 
             // set the log data first
-            var xContainingElement = new XElement(cTag);
-            xContainingElement.Add(new XAttribute(aTag, cId));
+            var xContainingElement = new XElement(elementName);
+            xContainingElement.Add(new XAttribute(idAttributeName, id));
             xContainingElement.Add(new XElement("Label", "Email Error"));
             xContainingElement.Add(new XElement("Status", "EmailFailed"));
             xContainingElement.Add(new XElement("SendMail", "true"));
