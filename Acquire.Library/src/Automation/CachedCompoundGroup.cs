@@ -68,10 +68,10 @@ namespace Acquire.Library.Automation
             // therefore makes this line throw.
             this.Schedule = schedules.FirstOrDefault(s => s.Id == DatabaseAccess.GetIntFromObject(datarow["SCHEDULEID"]));
 
-            var objsendmail = datarow["SENDMAIL"];
-            if (objsendmail != null)
+            var sendMailValue = datarow["SENDMAIL"];
+            if (sendMailValue != null)
             {
-                this.SendMail = (bool)objsendmail;
+                this.SendMail = (bool)sendMailValue;
             }
 
             if (this.Id is int)
@@ -82,13 +82,13 @@ namespace Acquire.Library.Automation
                 }
             }
 
-            foreach (var datarows in dataProvider.LoadCacheGroupForms(this.Id.ToString()))
+            foreach (var formRow in dataProvider.LoadCacheGroupForms(this.Id.ToString()))
             {
-                var valObj = datarows["ENABLED"];
+                var enabledValue = formRow["ENABLED"];
                 // A null ENABLED column counts as enabled. Otherwise the column must hold a short,
                 // and any non-zero value means enabled.
-                var enabled = valObj == null || (short)valObj != 0;
-                this.FormDefs.Add(new FormDef(datarows["CATEGORY"].ToString(), datarows["NAME"].ToString(), enabled));
+                var enabled = enabledValue == null || (short)enabledValue != 0;
+                this.FormDefs.Add(new FormDef(formRow["CATEGORY"].ToString(), formRow["NAME"].ToString(), enabled));
             }
         }
 
