@@ -313,8 +313,7 @@ namespace Acquire.Library.Automation
                 // Only the first warning is logged. Exit-code parsing can add at most one.
                 if (warnings.Count > 0)
                 {
-                    var warning = warnings[0];
-                    this.InsertLog(11, warning);
+                    this.InsertLog(11, warnings[0]);
                 }
 
                 token.ThrowIfCancellationRequested();
