@@ -22,7 +22,7 @@ namespace Acquire.Library.Automation
         public static string LogTypeName = "Caching";
 
         /// <summary>
-        /// This is initialised but never read or written by anything shown here.
+        /// This is initialised but never read or written.
         /// </summary>
         private readonly HashSet<IFormDef> itemsToDelete;
 
