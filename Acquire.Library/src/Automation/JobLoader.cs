@@ -105,7 +105,7 @@ namespace Acquire.Library.Automation
             // Cleared first so the lookup reflects only the schedules currently stored, not those
             // from an earlier call.
             this.schedules.Clear();
-            Job j;
+            Job cachedJob;
 
             foreach (var sched in this.dataAccessProvider.LoadSchedules(null))
             {
@@ -133,10 +133,10 @@ namespace Acquire.Library.Automation
 
             // Two jobs without an Id count as the same cached job; otherwise Ids are compared with
             // Equals.
-            j = this.jobs.FirstOrDefault(x => (x.Id == null && acquireJob.Id == null) || (x.Id != null && x.Id.Equals(acquireJob.Id)));
+            cachedJob = this.jobs.FirstOrDefault(x => (x.Id == null && acquireJob.Id == null) || (x.Id != null && x.Id.Equals(acquireJob.Id)));
 
             // Copy the reloaded values into the cached object
-            if (j == null)
+            if (cachedJob == null)
             {
                 this.jobs.Add(acquireJob);
             }
@@ -144,7 +144,7 @@ namespace Acquire.Library.Automation
             {
                 // Copying into the cached instance lets holders of the list returned by Load() see
                 // the refreshed values, while the new instance is the one returned.
-                j.Copy(acquireJob);
+                cachedJob.Copy(acquireJob);
             }
 
 
