@@ -123,8 +123,7 @@ namespace Acquire.Library
                     processVariables.Append(key + "=" + process[key] + "\r\n");
                 }
 
-                string result = string.Format(CultureInfo.InvariantCulture, "System Environment Variables\r\n{{\r\n{0}}}\r\nUser Environment Variables\r\n{{\r\n{1}}}\r\nProcess Environment Variables\r\n{{\r\n{2}}}", machineVariables, userVariables, processVariables);
-                return result;
+                return string.Format(CultureInfo.InvariantCulture, "System Environment Variables\r\n{{\r\n{0}}}\r\nUser Environment Variables\r\n{{\r\n{1}}}\r\nProcess Environment Variables\r\n{{\r\n{2}}}", machineVariables, userVariables, processVariables);
             }
         }
 
