@@ -43,11 +43,11 @@ namespace Acquire.Library.Automation
             this.exception = ex.CreateExceptionXml("Exception");
         }
 
-        public void SetException(string exmessage)
+        public void SetException(string exceptionXml)
         {
             // The text must be a well-formed XML document; XDocument.Parse throws otherwise and
             // the stored exception stays as it was.
-            var xDoc = XDocument.Parse(exmessage);
+            var xDoc = XDocument.Parse(exceptionXml);
             this.exception = xDoc.Root;
         }
 
