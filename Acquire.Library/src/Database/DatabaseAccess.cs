@@ -382,8 +382,7 @@ namespace Acquire.Library.Database
         public IEnumerable<Dictionary<string, object>> LoadSettings()
         {
             var names = new List<string> {"[Context]", "[Name]", "[Datatype]", "[SingleValue]", "[ComplexValue]"};
-            var ret = this.LoadValues("[AcqManagement].[Setting]", names);
-            return ret;
+            return this.LoadValues("[AcqManagement].[Setting]", names);
         }
 
         public IEnumerable<Dictionary<string, object>> LoadAcquireSettings()
@@ -391,8 +390,7 @@ namespace Acquire.Library.Database
             var names = new List<string> {"[PROFILE]", "[MODULE]", "[PARNAME]", "[PARSEQ]", "[PARVALUE]"};
             // Only SYSTEM profile rows are read. They are ordered by PARSEQ so that chunked values
             // come back in sequence.
-            var ret = this.LoadValues("[dbo].[METADEFAULTS]", names, null, null, "[PROFILE] = 'SYSTEM'", "[MODULE], [PARNAME], [PARSEQ]");
-            return ret;
+            return this.LoadValues("[dbo].[METADEFAULTS]", names, null, null, "[PROFILE] = 'SYSTEM'", "[MODULE], [PARNAME], [PARSEQ]");
         }
 
         public void Add(DatabaseSettingModel setting)
@@ -597,8 +595,7 @@ namespace Acquire.Library.Database
                 bounds.Add(new SqlParameter("@to", SqlDbType.DateTime) {Value = utcTo});
             }
 
-            var ret = this.LoadValues("[dbo].[AUTO_JOBLOG]", names, "[dbo].[AUTO_LOG]", joinField, filter, "[dbo].[AUTO_LOG].[LOGDATETIME]", true, bounds.ToArray());
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_JOBLOG]", names, "[dbo].[AUTO_LOG]", joinField, filter, "[dbo].[AUTO_LOG].[LOGDATETIME]", true, bounds.ToArray());
         }
 
         public void DeleteHistory(int jobId, DateTime? from, DateTime? to)
@@ -691,30 +688,26 @@ namespace Acquire.Library.Database
             {
                 "[JOBID]", "[LABEL]", "[DESCRIPTION]", "[SCHEDULEID]", "[LASTSTARTTIME]", "[LASTSUCCESSFULTIME]", "[SENDMAIL]", "[JOBPROPERTIES]"
             };
-            var ret = this.LoadValues("[dbo].[AUTO_JOB]", names, null, null, null, "[JOBID]");
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_JOB]", names, null, null, null, "[JOBID]");
         }
 
         public List<Dictionary<string, object>> LoadCacheGroupMails(int groupId)
         {
             var names = new List<string> {"[MAILTEMPLATEID]", "[CACHEGROUPID]"};
             // The id is an int, so the filter text is always a number.
-            var ret = this.LoadValues("[dbo].[AUTO_MAILTEMPLATECACHEGROUP]", names, null, null, "[CACHEGROUPID] = " + groupId);
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_MAILTEMPLATECACHEGROUP]", names, null, null, "[CACHEGROUPID] = " + groupId);
         }
 
         public List<Dictionary<string, object>> LoadJobMails(int jobId)
         {
             var names = new List<string> {"[MAILTEMPLATEID]", "[JOBID]"};
-            var ret = this.LoadValues("[dbo].[AUTO_MAILTEMPLATEJOB]", names, null, null, "[JOBID] = " + jobId);
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_MAILTEMPLATEJOB]", names, null, null, "[JOBID] = " + jobId);
         }
 
         public List<Dictionary<string, object>> LoadTaskMails(int taskId)
         {
             var names = new List<string> {"[MAILTEMPLATEID]", "[JOBTASKID]"};
-            var ret = this.LoadValues("[dbo].[AUTO_MAILTEMPLATEJOBTASK]", names, null, null, "[JOBTASKID] = " + taskId);
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_MAILTEMPLATEJOBTASK]", names, null, null, "[JOBTASKID] = " + taskId);
         }
 
         public Dictionary<string, object> LoadJob(int id)
@@ -1010,16 +1003,14 @@ namespace Acquire.Library.Database
 
             // Returns the first matching run, or null. No order is given, so with several runs any
             // one may come back.
-            var ret = this.LoadValues("[dbo].[AUTO_JOBRUN]", names, null, null, "[JOBID] = " + jobId).FirstOrDefault();
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_JOBRUN]", names, null, null, "[JOBID] = " + jobId).FirstOrDefault();
         }
 
         public List<Dictionary<string, object>> LoadAllJobRuns(int jobId)
         {
             var names = new List<string> {"[JOBRUNID]", "[JOBID]", "[STARTDATETIME]", "[JOBRUNDETAILS]"};
 
-            var ret = this.LoadValues("[dbo].[AUTO_JOBRUN]", names, null, null, "[JOBID] = " + jobId);
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_JOBRUN]", names, null, null, "[JOBID] = " + jobId);
         }
 
         public void DeleteRun(int runId)
@@ -1129,8 +1120,7 @@ namespace Acquire.Library.Database
         public List<Dictionary<string, object>> LoadMailTemplates()
         {
             var names = new List<string> {"[MAILTEMPLATEID]", "[NAME]", "[MAILDATA]", "[MAILTRIGGEREVENTTYPE]"};
-            var ret = this.LoadValues("[dbo].[AUTO_MAILTEMPLATE]", names);
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_MAILTEMPLATE]", names);
         }
         
         //     Loads the contents of the mail queue.<br />
@@ -1342,16 +1332,14 @@ namespace Acquire.Library.Database
         {
             var names = new List<string> {"[CACHEGROUPID]", "[LABEL]", "[DESCRIPTION]", "[SCHEDULEID]", "[SENDMAIL]"};
             // A negative id loads all cache groups.
-            var ret = this.LoadValues("[AUTO_CACHEGROUP]", names, null, null, id >= 0 ? "[CACHEGROUPID] = " + id : null, "[CACHEGROUPID]");
-            return ret;
+            return this.LoadValues("[AUTO_CACHEGROUP]", names, null, null, id >= 0 ? "[CACHEGROUPID] = " + id : null, "[CACHEGROUPID]");
         }
 
         public List<Dictionary<string, object>> LoadCacheGroupForms(string groupId)
         {
             var names = new List<string> {"[CACHEGROUPID]", "[CATEGORY]", "[NAME]", "[ENABLED]"};
             // The text id is parsed to an int. A null id gives -1, and unparseable text gives 0.
-            var ret = this.LoadValues("[dbo].[AUTO_CACHEGROUPFORM]", names, null, null, "[CACHEGROUPID] = " + GetIntFromObject(groupId), "[CATEGORY]");
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_CACHEGROUPFORM]", names, null, null, "[CACHEGROUPID] = " + GetIntFromObject(groupId), "[CATEGORY]");
         }
 
         // Deletes all references to a given cache group.<br />
@@ -1564,8 +1552,7 @@ namespace Acquire.Library.Database
                 "[SCHEDULEID]", "[NAME]", "[ISENABLED]", "[FREQUENCYTYPE]", "[FREQUENCYINTERVAL]", "[FREQUENCYRELATIVEINTERVAL]", "[ACTIVESTARTDATE]",
                 "[ACTIVEENDDATE]", "[ACTIVESTARTTIME]", "[ACTIVEENDTIME]", "[FREQUENCYSUBDAYTYPE]", "[FREQUENCYSUBDAYINTERVAL]"
             };
-            var ret = this.LoadValues("[dbo].[AUTO_SCHEDULE]", names, null, null, filter);
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_SCHEDULE]", names, null, null, filter);
         }
 
         public List<Dictionary<string, object>> LoadTasks(int id)
@@ -1575,8 +1562,7 @@ namespace Acquire.Library.Database
                 "[JOBTASKID]", "[LABEL]", "[DESCRIPTION]", "[JOBID]", "[ISENABLED]", "[ORDERNUMBER]", "[PACKAGEBINARYVALUE]", "[PACKAGEBINARYTYPE]",
                 "[STOPONERROR]", "[SENDMAIL]"
             };
-            var ret = this.LoadValues("[dbo].[AUTO_JOBTASK]", names, null, null, "[JOBID] = '" + id + "'", "[ORDERNUMBER]");
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_JOBTASK]", names, null, null, "[JOBID] = '" + id + "'", "[ORDERNUMBER]");
         }
 
         public void Save(ISchedule schedule, SqlConnection conn = null, SqlTransaction trans = null)
@@ -1854,8 +1840,7 @@ namespace Acquire.Library.Database
 
             not += ")";
             var filter = "[INTEGRATIONSECTIONTYPE] in (" + not;
-            var ret = this.LoadValues("[dbo].[AUTO_INTEGRATION]", names, "[dbo].[AUTO_INTEGRATIONSECTION]", joinFields, filter, "[INTEGRATIONID]");
-            return ret;
+            return this.LoadValues("[dbo].[AUTO_INTEGRATION]", names, "[dbo].[AUTO_INTEGRATIONSECTION]", joinFields, filter, "[INTEGRATIONID]");
         }
 
         /// <summary>
