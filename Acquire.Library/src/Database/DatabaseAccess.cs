@@ -2020,15 +2020,15 @@ namespace Acquire.Library.Database
                 LastError = string.Empty;
                 var sb = new System.Text.StringBuilder();
                 sb.Append("select ");
-                var first = false;
+                var hasColumn = false;
                 foreach (var n in names)
                 {
-                    if (first)
+                    if (hasColumn)
                     {
                         sb.Append(", ");
                     }
 
-                    first = true;
+                    hasColumn = true;
                     sb.Append(n);
                 }
 
@@ -2069,7 +2069,7 @@ namespace Acquire.Library.Database
                         {
                             while (reader.Read())
                             {
-                                var tmp = new Dictionary<string, object>();
+                                var row = new Dictionary<string, object>();
                                 foreach (var name in names)
                                 {
                                     var n = name;
@@ -2084,17 +2084,17 @@ namespace Acquire.Library.Database
                                         n = n.Substring(loc + 1);
                                     }
 
-                                    var obj = reader[n];
+                                    var value = reader[n];
                                     // DBNull becomes null so callers can test for null.
-                                    if (obj.GetType() == typeof(DBNull))
+                                    if (value.GetType() == typeof(DBNull))
                                     {
-                                        obj = null;
+                                        value = null;
                                     }
 
-                                    tmp.Add(n, obj);
+                                    row.Add(n, value);
                                 }
 
-                                retVal.Add(tmp);
+                                retVal.Add(row);
                             }
 
                             reader.Close();
