@@ -1825,21 +1825,21 @@ namespace Acquire.Library.Database
             // Join field without brackets. LoadValues puts table names in front of it on both
             // sides.
             var joinFields = new List<string> {"INTEGRATIONID"};
-            var not = "";
-            foreach (var it in integrationSectionTypes)
+            var typeList = "";
+            foreach (var sectionType in integrationSectionTypes)
             {
-                if (not.Length > 0)
+                if (typeList.Length > 0)
                 {
-                    not += ",";
+                    typeList += ",";
                 }
 
                 // Each value is quoted, with single quotes doubled. Example: types A and B give
                 // "[INTEGRATIONSECTIONTYPE] in ('A','B')".
-                not += "'" + it.ToString().Replace("'", "''") + "'";
+                typeList += "'" + sectionType.ToString().Replace("'", "''") + "'";
             }
 
-            not += ")";
-            var filter = "[INTEGRATIONSECTIONTYPE] in (" + not;
+            typeList += ")";
+            var filter = "[INTEGRATIONSECTIONTYPE] in (" + typeList;
             return this.LoadValues("[dbo].[AUTO_INTEGRATION]", names, "[dbo].[AUTO_INTEGRATIONSECTION]", joinFields, filter, "[INTEGRATIONID]");
         }
 
