@@ -334,22 +334,22 @@ namespace Acquire.Library.Database
                                 // Location and Database are cut out of the decrypted string. 7 and
                                 // 9 are the lengths of "server=" and "database=". Example:
                                 // "Server=h;Database=d;" gives Location "h" and Database "d".
-                                var singPos = lowerCase.IndexOf("server=", StringComparison.Ordinal);
-                                if (singPos >= 0)
+                                var startPos = lowerCase.IndexOf("server=", StringComparison.Ordinal);
+                                if (startPos >= 0)
                                 {
-                                    var endPos = lowerCase.IndexOf(';', singPos + 7);
+                                    var endPos = lowerCase.IndexOf(';', startPos + 7);
                                     // The last key may have no semicolon after it.
                                     endPos = endPos < 0 ? lowerCase.Length : endPos;
-                                    dataStore.Location = dataStore.ConnectionString.Substring(singPos + 7, endPos - singPos - 7);
+                                    dataStore.Location = dataStore.ConnectionString.Substring(startPos + 7, endPos - startPos - 7);
                                 }
 
-                                singPos = lowerCase.IndexOf("database=", StringComparison.Ordinal);
+                                startPos = lowerCase.IndexOf("database=", StringComparison.Ordinal);
                                 {
-                                    if (singPos >= 0)
+                                    if (startPos >= 0)
                                     {
-                                        var endPos = lowerCase.IndexOf(';', singPos + 9);
+                                        var endPos = lowerCase.IndexOf(';', startPos + 9);
                                         endPos = endPos < 0 ? lowerCase.Length : endPos;
-                                        dataStore.Database = dataStore.ConnectionString.Substring(singPos + 9, endPos - singPos - 9);
+                                        dataStore.Database = dataStore.ConnectionString.Substring(startPos + 9, endPos - startPos - 9);
                                     }
                                 }
 
