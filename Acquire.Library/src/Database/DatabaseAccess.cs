@@ -1144,9 +1144,9 @@ namespace Acquire.Library.Database
                     var aBinary = (byte[])ar["MAILATTACHMENTBINARYDATA"];
                     try
                     {
-                        var xml = MailAttachmentModel.Deserialize(aItem);
-                        xml.AttachmentData = aBinary;
-                        mail.Attachments.Add(xml);
+                        var attachment = MailAttachmentModel.Deserialize(aItem);
+                        attachment.AttachmentData = aBinary;
+                        mail.Attachments.Add(attachment);
                     }
                     catch (Exception ex)
                     {
@@ -1195,7 +1195,7 @@ namespace Acquire.Library.Database
         {
             // Serialization is outside the try, so its exceptions reach the caller rather than
             // LastError.
-            var str = MailModel.SerializeMailModel(mail);
+            var mailData = MailModel.SerializeMailModel(mail);
             try
             {
                 LastError = string.Empty;
@@ -1205,7 +1205,7 @@ namespace Acquire.Library.Database
                     var tran = conn.BeginTransaction();
                     var sql = "Insert into [dbo].[AUTO_MAILQUEUE] ([MAILDATA]) values (@md); SELECT SCOPE_IDENTITY();";
                     var cmd = new SqlCommand(sql, conn, tran);
-                    cmd.Parameters.Add("@md", SqlDbType.NVarChar).Value = str;
+                    cmd.Parameters.Add("@md", SqlDbType.NVarChar).Value = mailData;
                     // The attachment rows are keyed by the identity of the new queue row.
                     var qid = ExecuteScalarGetId(cmd);
                     foreach (var att in mail.Attachments)
@@ -1236,7 +1236,7 @@ namespace Acquire.Library.Database
         //     Saves a mail template to the database.<br />
         public void Save(MailTemplateModel mail)
         {
-            var mdl = MailModel.SerializeMailModel(mail.MailModel);
+            var mailData = MailModel.SerializeMailModel(mail.MailModel);
             try
             {
                 LastError = string.Empty;
@@ -1249,7 +1249,7 @@ namespace Acquire.Library.Database
                             "values (@nm, @md, @mt); SELECT SCOPE_IDENTITY();";
                         var cmd = new SqlCommand(sql, conn);
                         cmd.Parameters.Add("@nm", SqlDbType.NVarChar).Value = mail.Name;
-                        cmd.Parameters.Add("@md", SqlDbType.NVarChar).Value = mdl;
+                        cmd.Parameters.Add("@md", SqlDbType.NVarChar).Value = mailData;
                         cmd.Parameters.Add("@mt", SqlDbType.NVarChar).Value = mail.TriggerEventType.ToString();
                         // The new id is written back so a later save updates the same row instead
                         // of inserting another.
@@ -1262,7 +1262,7 @@ namespace Acquire.Library.Database
                                   "where [MAILTEMPLATEID] = @id";
                         var cmd = new SqlCommand(sql, conn);
                         cmd.Parameters.Add("@nm", SqlDbType.NVarChar).Value = mail.Name;
-                        cmd.Parameters.Add("@md", SqlDbType.NVarChar).Value = mdl;
+                        cmd.Parameters.Add("@md", SqlDbType.NVarChar).Value = mailData;
                         cmd.Parameters.Add("@mt", SqlDbType.NVarChar).Value = mail.TriggerEventType.ToString();
                         cmd.Parameters.Add("@id", SqlDbType.Int).Value = mail.MailTemplateId.Value;
                         cmd.ExecuteNonQuery();
