@@ -1506,7 +1506,7 @@ namespace Acquire.Library.Database
 
                     sql += ")";
                     var cmd = new SqlCommand(sql, conn, trans);
-                    cmd.Parameters.Add("@ctx", SqlDbType.NVarChar, 100).Value = context;
+                    cmd.Parameters.Add("@ctx", SqlDbType.NVarChar, cMaxLogContext).Value = context;
                     // 'to' is exclusive and 'from' is inclusive. A null 'from' removes everything
                     // older than 'to'.
                     cmd.Parameters.Add("@dt", SqlDbType.DateTime).Value = to.ToUniversalTime();
@@ -1525,7 +1525,7 @@ namespace Acquire.Library.Database
 
                     cmd = new SqlCommand(sql, conn, trans);
                     cmd.Parameters.Add("@dt", SqlDbType.DateTime).Value = to.ToUniversalTime();
-                    cmd.Parameters.Add("@ctx", SqlDbType.NVarChar, 100).Value = context;
+                    cmd.Parameters.Add("@ctx", SqlDbType.NVarChar, cMaxLogContext).Value = context;
                     if (from != null)
                     {
                         cmd.Parameters.Add("@fr", SqlDbType.DateTime).Value = from.Value.ToUniversalTime();
