@@ -160,13 +160,13 @@ namespace Acquire.Library.Database
                         // Asks sp_server_info for this one attribute only. The value is read from
                         // ATTRIBUTE_VALUE of the first row.
                         cmd.Parameters.Add("@attribute_id", SqlDbType.Int).Value = 2;
-                        using (var dt = new DataSet {Locale = CultureInfo.InvariantCulture})
+                        using (var dataSet = new DataSet {Locale = CultureInfo.InvariantCulture})
                         {
                             var da = new SqlDataAdapter(cmd);
-                            da.Fill(dt);
-                            if (dt.Tables.Count > 0)
+                            da.Fill(dataSet);
+                            if (dataSet.Tables.Count > 0)
                             {
-                                var table = dt.Tables[0];
+                                var table = dataSet.Tables[0];
                                 if (table.Rows.Count > 0)
                                 {
                                     return table.Rows[0].Field<string>("ATTRIBUTE_VALUE");
