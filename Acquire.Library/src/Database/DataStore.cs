@@ -129,12 +129,12 @@ namespace Acquire.Library.Database
             {
                 // Returns null when the hive has no ODBC.INI key, which is what the type test
                 // below guards against. Each key opened here is closed when its block ends.
-                using var odbcKeyPath = registryKey.OpenSubKey(@"Software\ODBC\ODBC.INI");
+                using var odbcKey = registryKey.OpenSubKey(@"Software\ODBC\ODBC.INI");
 
                 // .net 4.5 or native don't exist in the wow64 hive and so return null
-                if (odbcKeyPath is RegistryKey)
+                if (odbcKey is RegistryKey)
                 {
-                    using var sources = odbcKeyPath.OpenSubKey("ODBC Data Sources");
+                    using var sources = odbcKey.OpenSubKey("ODBC Data Sources");
 
                     if (sources is RegistryKey)
                     {
@@ -143,15 +143,15 @@ namespace Acquire.Library.Database
                         // subkey is skipped.
                         foreach (var valueName in sources.GetValueNames())
                         {
-                            using var registryKeyPath = odbcKeyPath.OpenSubKey(valueName);
-                            if (registryKeyPath == null)
+                            using var dsnKey = odbcKey.OpenSubKey(valueName);
+                            if (dsnKey == null)
                             {
                                 continue;
                             }
 
                             // Returns null for DSNs that lack Server or Database, or that fail to
                             // read, so non-SQL sources are filtered out here.
-                            var dataStore = DataStore.CreateOdbcDataStore(valueName, registryKeyPath, dataStoreType, is64);
+                            var dataStore = DataStore.CreateOdbcDataStore(valueName, dsnKey, dataStoreType, is64);
                             if (dataStore != null)
                             {
                                 stores.Add(dataStore);
