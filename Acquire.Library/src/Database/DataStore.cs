@@ -239,7 +239,7 @@ namespace Acquire.Library.Database
 
                     storeIdentifier += name;
 
-                    var newStore = new DataStore
+                    return new DataStore
                     {
                         Name = name,
                         Description = description,
@@ -248,8 +248,6 @@ namespace Acquire.Library.Database
                         Database = database,
                         StoreIdentifier = storeIdentifier
                     };
-
-                    return newStore;
                 }
                 catch (Exception ex)
                 {
