@@ -218,7 +218,6 @@ namespace Acquire.Library.Settings
                 var databaseProvider = this.provider;
                 // Fresh rows are loaded to tell existing keys from new ones.
                 var orgSettings = isAcquireDatabase ? databaseProvider.LoadAcquireSettings() : databaseProvider.LoadSettings();
-                var enumer = this.Cache.GetEnumerator();
                 var strKey = isAcquireDatabase ? "MODULE" : "Context";
                 var strName = isAcquireDatabase ? "PARNAME" : "Name";
                 foreach (var item in this.Cache)
