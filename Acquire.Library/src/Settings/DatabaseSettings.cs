@@ -218,14 +218,14 @@ namespace Acquire.Library.Settings
                 var databaseProvider = this.provider;
                 // Fresh rows are loaded to tell existing keys from new ones.
                 var orgSettings = isAcquireDatabase ? databaseProvider.LoadAcquireSettings() : databaseProvider.LoadSettings();
-                var strKey = isAcquireDatabase ? "MODULE" : "Context";
-                var strName = isAcquireDatabase ? "PARNAME" : "Name";
+                var contextColumn = isAcquireDatabase ? "MODULE" : "Context";
+                var nameColumn = isAcquireDatabase ? "PARNAME" : "Name";
                 foreach (var item in this.Cache)
                 {
                     var newItem = true;
-                    foreach (var item2 in orgSettings)
+                    foreach (var storedRow in orgSettings)
                     {
-                        if (item2[strKey].ToString() == item.Value.Context && item2[strName].ToString() == item.Value.Name)
+                        if (storedRow[contextColumn].ToString() == item.Value.Context && storedRow[nameColumn].ToString() == item.Value.Name)
                         {
                             newItem = false;
                             break;
@@ -257,7 +257,7 @@ namespace Acquire.Library.Settings
                 {
                     // Only rows whose key was modified are written back, with both value fields
                     // copied from the cache.
-                    var cacheKey = string.Format(CultureInfo.InvariantCulture, "{0}.{1}", item[strKey], item[strName]);
+                    var cacheKey = string.Format(CultureInfo.InvariantCulture, "{0}.{1}", item[contextColumn], item[nameColumn]);
                     if (this.modifiedSettings.Contains(cacheKey))
                     {
                         item["SingleValue"] = this.Cache[cacheKey].SingleValue;
