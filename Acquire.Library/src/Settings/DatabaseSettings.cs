@@ -163,8 +163,8 @@ namespace Acquire.Library.Settings
                     return;
                 }
 
-                var typeOfT = Nullable.GetUnderlyingType(value.GetType()) ?? value.GetType();
-                if (CheckValueDataType(settingModel.Datatype, typeOfT, value))
+                var valueType = Nullable.GetUnderlyingType(value.GetType()) ?? value.GetType();
+                if (CheckValueDataType(settingModel.Datatype, valueType, value))
                 {
                     if (!this.modifiedSettings.Contains(setting.FullName))
                     {
@@ -185,7 +185,7 @@ namespace Acquire.Library.Settings
                 int parsedInt;
                 // A numeric string is accepted for Integer settings and stored as int, e.g. "42"
                 // becomes 42. NumberStyles.Any also accepts forms such as "1,000".
-                if (settingModel.Datatype == ElementType.Integer && typeOfT == typeof(string) && int.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out parsedInt))
+                if (settingModel.Datatype == ElementType.Integer && valueType == typeof(string) && int.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out parsedInt))
                 {
                     if (!this.modifiedSettings.Contains(setting.FullName))
                     {
