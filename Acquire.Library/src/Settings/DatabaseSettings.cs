@@ -115,11 +115,8 @@ namespace Acquire.Library.Settings
             {
                 if (this.Cache.ContainsKey(setting.FullName))
                 {
-                    T parsedValue;
-                    var parsed = TryParseSettingValue(
-                        this.Cache[setting.FullName].Datatype == ElementType.XmlObject ? this.Cache[setting.FullName].ComplexValue : this.Cache[setting.FullName].SingleValue, out parsedValue);
-                    value = parsedValue;
-                    return parsed;
+                    return TryParseSettingValue(
+                        this.Cache[setting.FullName].Datatype == ElementType.XmlObject ? this.Cache[setting.FullName].ComplexValue : this.Cache[setting.FullName].SingleValue, out value);
                 }
                 value = default(T);
                 return false;
