@@ -377,7 +377,7 @@ namespace Acquire.Library.Settings
             {
                 return "int";
             }
-            else if (settingValue is string || settingValue is string)
+            else if (settingValue is string)
             {
                 return "nvarchar";
             }
