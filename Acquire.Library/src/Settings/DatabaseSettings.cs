@@ -285,7 +285,7 @@ namespace Acquire.Library.Settings
 
         private void AddSetting<T>(Setting setting, T value)
         {
-            var setup = new DatabaseSettingModel()
+            var settingModel = new DatabaseSettingModel()
             {
                 Context = setting.Namespace,
                 Name = setting.Name,
@@ -296,7 +296,7 @@ namespace Acquire.Library.Settings
 
             // Writes the field directly because it is always called from SetSetting after Cache
             // has been loaded.
-            this.cache.Add(String.Format(CultureInfo.InvariantCulture, "{0}.{1}", setting.Namespace, setting.Name), setup);
+            this.cache.Add(String.Format(CultureInfo.InvariantCulture, "{0}.{1}", setting.Namespace, setting.Name), settingModel);
 
         }
     }
