@@ -191,13 +191,13 @@ namespace Acquire.Library.Settings
 			// own appSettings.
 			var result = base.TryGetSetting(setting, out value);
 
-			foreach (var tuple in new[] { setting.Name }.Concat(
+			foreach (var settingName in new[] { setting.Name }.Concat(
 				setting.Fallbacks.Select(x => x.Item2)))
 			{
 				if (!result && typeof(T) == typeof(string) 
-					&& !string.IsNullOrEmpty(ConfigurationManager.AppSettings[tuple]))
+					&& !string.IsNullOrEmpty(ConfigurationManager.AppSettings[settingName]))
 				{
-					value = (T)Convert.ChangeType(ConfigurationManager.AppSettings[tuple], typeof(T), CultureInfo.InvariantCulture);
+					value = (T)Convert.ChangeType(ConfigurationManager.AppSettings[settingName], typeof(T), CultureInfo.InvariantCulture);
 					result = true;
 					break;
 				}
