@@ -53,11 +53,11 @@ namespace Acquire.Library.Database {
                         using(MemoryStream tmpStream = new MemoryStream()) {
                             // Starting at 1 makes the loop run at least once. It ends when Read
                             // returns 0.
-                            int total = 1;
-                            while(this.stream.CanRead && total > 0) {
-                                byte[] data = new byte[1024];
-                                total = this.stream.Read(data, 0, 1024);
-                                tmpStream.Write(data, 0, total);
+                            int bytesRead = 1;
+                            while(this.stream.CanRead && bytesRead > 0) {
+                                byte[] buffer = new byte[1024];
+                                bytesRead = this.stream.Read(buffer, 0, 1024);
+                                tmpStream.Write(buffer, 0, bytesRead);
                             }
 
                             this.data = tmpStream.ToArray();
