@@ -980,8 +980,8 @@ namespace Acquire.Library.Database
                 using (var conn = this.GetConnection())
                 {
                     // The column name is always one of two fixed names, never caller text.
-                    var start = isStart ? "LASTSTARTTIME" : "LASTSUCCESSFULTIME";
-                    var sql = "update [dbo].[AUTO_JOB] set [" + start + "] = @tm where [JOBID] = @id";
+                    var timeColumn = isStart ? "LASTSTARTTIME" : "LASTSUCCESSFULTIME";
+                    var sql = "update [dbo].[AUTO_JOB] set [" + timeColumn + "] = @tm where [JOBID] = @id";
                     var cmd = new SqlCommand(sql, conn);
                     cmd.Parameters.Add("@tm", SqlDbType.DateTime).Value = updTime.ToUniversalTime();
                     cmd.Parameters.Add("@id", SqlDbType.Int).Value = jobId;
